@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class UIMultiplayerLobbySpeechBubble : MonoBehaviour {
+
+	public void ShowMessage(string message) {
+		gameObject.SetActive(true);
+		gameObject.GetComponentInChildren<UILabel>().text = message;
+		Invoke("Hide", 2.0f);
+	}
+
+	public void Hide() {
+		gameObject.SetActive(false);
+	}
+	
+}

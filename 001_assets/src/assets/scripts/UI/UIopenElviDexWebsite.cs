@@ -1,0 +1,47 @@
+using UnityEngine;
+
+public class UIopenElviDexWebsite : MonoBehaviour 
+{
+    public void Open() 
+    {
+        Go.killAllTweensWithTarget(this.gameObject);
+        transform.localPosition = Vector3.down * 1500f;
+        gameObject.SetActive(true);
+
+        Go.to(transform, 0.7f, new GoTweenConfig()
+              .localPosition(Vector3.zero)
+              .setEaseType(GoEaseType.BackOut));
+    }
+
+    public void OnCloseBtn()
+    {
+        Go.killAllTweensWithTarget(this.gameObject);
+        gameObject.SetActive(true);
+
+        Go.to(transform, 0.7f, new GoTweenConfig()
+              .localPosition(Vector3.down * 1500f)
+              .setEaseType(GoEaseType.BackIn)
+              .onComplete((thisTween) => { 
+            gameObject.SetActive(false);
+        }));
+    }
+
+    public void OnOKbtn()
+    {
+        Go.killAllTweensWithTarget(this.gameObject);
+        gameObject.SetActive(true);
+
+        Go.to(transform, 0.7f, new GoTweenConfig()
+              .localPosition(Vector3.down * 1500f)
+              .setEaseType(GoEaseType.BackIn)
+              .onComplete((thisTween) => { 
+            gameObject.SetActive(false);
+            OpenWebsite();
+        }));
+    }
+
+    void OpenWebsite()
+    {
+        Application.OpenURL("http://racing-partner.example");
+    }
+}

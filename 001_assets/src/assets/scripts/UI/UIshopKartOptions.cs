@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class UIshopKartOptions : MonoBehaviour
+{
+    public UIpipController[] pips;
+
+    public void Set()
+    {
+    }
+}

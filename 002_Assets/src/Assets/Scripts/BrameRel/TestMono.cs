@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace BrameRel {
+	public class TestMono : MonoBehaviour {
+		public float testValue;
+	}
+
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class EditorOnly : MonoBehaviour
+{
+    void Awake()
+    {
+        if(!Application.isEditor)
+            gameObject.SetActive(false);
+    }
+}
