@@ -441,7 +441,7 @@ public class UIMultiplayerMenu : Photon.MonoBehaviour
 
         if (played)
         {
-            photonView.RPC("OnRemoteEmote", PhotonTargets.Others, localDriverIndex, emoteName);
+            photonView.RPC("OnRemoteEmote", PhotonTargets.Others, localDriverIndex, emoteName, string.Empty);
         }
     }
     

@@ -1,5 +1,6 @@
 using UnityEngine;
 using BrameRel;
+using RaceTrack = BrameRel.RaceTrack;
 
 
 /// <summary>
@@ -199,7 +200,7 @@ public class VehicleBase : MonoBehaviour, RaceTrack.ITrackCollidable, ICameraTar
 			return;
 		}
 
-		int i = Random.Range(0, vehicleImpactSounds.Length);
+		int i = UnityEngine.Random.Range(0, vehicleImpactSounds.Length);
 		AudioClip clip = vehicleImpactSounds[i];
 		PlaySoundClip(clip, intensity, false);
 	}

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using RaceTrack = BrameRel.RaceTrack;
 
 public class VehicleDebug : MonoBehaviour
 {

@@ -147,7 +147,7 @@ public class VehicleRaceLogic : Photon.MonoBehaviour, BrameRel.RaceTrack.IDynami
 				float detectionRange = 0.3f;
 
 				BrameRel.RaceTrack.TrackItemManager iManager = track.gameObject.GetComponent<BrameRel.RaceTrack.TrackItemManager>();
-				BrameRel.RaceTrack.TrackItem[] itemsInRange = iManager.GetAllItemsInRange(Mathf.Max(0, warmUpTime - detectionRange), Mathf.Min(track.centreSpline.MaxT, warmUpTime + detectionRange),BrameRel.RaceTrack.TrackItemInfo.CollisionType.ApplyEffect);
+				BrameRel.RaceTrack.TrackItem[] itemsInRange = iManager.GetAllItemsInRange(Mathf.Max(0, warmUpTime - detectionRange), Mathf.Min(track.centreSpline.MaxT, warmUpTime + detectionRange),BrameRel.RaceTrack.TrackItemInfo.CollisionType.CollideWithPlayer);
 				foreach (BrameRel.RaceTrack.TrackItem item in itemsInRange) {
 					if (Vector3.Distance(item.transform.position, transform.position) < item.collisionRadius) {
 						if (item.OnCollideWithVehicle(gameObject.GetInterface<BrameRel.RaceTrack.ITrackCollidable>())) {

@@ -32,7 +32,7 @@ public class PlayerInfo
         {
             KartData kartFromKey = ItemDatabase.GetKartFromKey(selectedKartKey);
             KartData kartData = kartFromKey.Clone();
-            kartData.ApplySerialisedCosmetics(kartCosmetics, applyToCosmetics: true);
+            kartData.ApplySerialisedCosmetics(kartCosmetics, clearExisting: true);
             return kartData;
         }
     }
@@ -43,7 +43,7 @@ public class PlayerInfo
         {
             DriverData driverFromKey = ItemDatabase.GetDriverFromKey(selectedDriverKey);
             DriverData driverData = driverFromKey.Clone();
-            driverData.ApplySerialisedCosmetics(driverCosmetics, applyToCosmetics: true);
+            driverData.ApplySerialisedCosmetics(driverCosmetics, clearExisting: true);
             driverData.raceNumber = driverRaceNumber;
             return driverData;
         }

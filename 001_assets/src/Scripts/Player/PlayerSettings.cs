@@ -128,7 +128,7 @@ public class PlayerSettings : PlayerInfo
         }
     }
 
-    public void AddCoins(int quantity, bool allowCoinDoubler)
+    public void AddCoins(int quantity, bool allowCoinDoubler = true)
     {
         if (allowCoinDoubler && (bool)this.coinDoubler)
         {

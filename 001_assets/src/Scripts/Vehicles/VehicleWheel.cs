@@ -65,7 +65,7 @@ public class VehicleWheel {
 		}
 	}
 
-	public VehicleWheel(Transform parent, Rigidbody rigidBody, float rideHeight, float relativeX, float relativeZ, float width, float diameter, bool driven, float inertia, float maxLateralGrip, AnimationCurve lateralGrip, float maxLongitudinalGrip, AnimationCurve longitudinalGrip) {
+	public VehicleWheel(Transform parent, Rigidbody rigidBody, float rideHeight, float relativeX, float relativeZ, float width, float diameter, bool driven, float inertia, float maxLateralGrip, AnimationCurve lateralGrip, float maxLongitudinalGrip, AnimationCurve longitudinalGrip = null) {
 		attachedTransform = parent;
 		attachedRigidBody = rigidBody;
 			

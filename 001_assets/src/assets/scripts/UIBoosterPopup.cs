@@ -32,7 +32,7 @@ public class UIBoosterPopup : MonoBehaviour {
         buyBtn.isEnabled = true;
         okBtn.SetActive(false);
 		
-		bool showClock = (booster.type == Booster.Type.PridenixOil);
+		bool showClock = (booster.type == Booster.Type.PenriteOil);
 		
 		sideGraphicSprite.gameObject.SetActive(showClock);
 		

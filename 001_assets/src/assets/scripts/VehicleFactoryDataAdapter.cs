@@ -6,7 +6,7 @@ using UnityEngine;
 public class VehicleFactoryDataAdapter
 {
 
-    public static GameObject CreateKartFromData(Transform parent, KartData kart, bool createRaceComponents, bool useDynamics, bool freshTyres, int raceNumber, bool useMultiplayerSettings)
+    public static GameObject CreateKartFromData(Transform parent, KartData kart, bool createRaceComponents, bool useDynamics, bool freshTyres, int raceNumber, bool useMultiplayerSettings = false)
     {
         string generationKey = kart.generation.ToString().ToLower();
 
@@ -30,7 +30,7 @@ public class VehicleFactoryDataAdapter
 
             //Particles
             defaultEngineSetupName = string.Empty;
-            if (kart.engineSize != KartData.EngineSize.Stock)
+            if (kart.engineSize != KartData.EngineSizeType.UseVehicleSetup)
             {
                 defaultEngineSetupName = kart.engineSize.ToString();
             }

@@ -1,5 +1,5 @@
 using UnityEngine;
-using com.ExitGames.Client.Photon;
+using ExitGames.Client.Photon;
 
 public class UIMultiplayerHUDMessage : MonoBehaviour 
 {

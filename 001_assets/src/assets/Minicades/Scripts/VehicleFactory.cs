@@ -493,7 +493,7 @@ public class VehicleFactory
         return CreateDriverFromPrefab(driverName, null, null, string.Empty, true);
     }
 
-    public static GameObject CreateDriverFromPrefab(DriverData driverData, Transform parent)
+    public static GameObject CreateDriverFromPrefab(DriverData driverData, Transform parent = null)
     {
         GameObject driver = null;
         try

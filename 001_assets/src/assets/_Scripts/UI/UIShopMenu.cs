@@ -49,7 +49,7 @@ public class UIShopMenu : UImenu {
 				_playableDrivers = new List<DriverData>();
 				
 				foreach (DriverData driver in itemDB.drivers) {
-					if(driver.driverType == DriverData.Type.playerIndy) _playableDrivers.Add(driver);
+					if(driver.driverType == DriverData.DriverType.Player) _playableDrivers.Add(driver);
 				}
 			}
 			

@@ -141,7 +141,7 @@ public class GameManager : MonoBehaviour
 			{
 				RoundDatabase.Round.SaveData roundData = Instance.GetRoundData(round);
 				
-				if (roundData.state == RoundDatabase.Round.State.undefined)
+				if (roundData.state == RoundDatabase.Round.State.hidden)
 					roundData.state = RoundDatabase.Round.State.locked;
 			}
 			

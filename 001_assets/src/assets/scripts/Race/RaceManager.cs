@@ -188,7 +188,7 @@ public class RaceManager : MonoBehaviour {
 
 				if (!string.IsNullOrEmpty(ai.aiChassisColorName))
 				{
-					var c = ItemDatabase.Instance.cosmetics[(int)CosmeticData.Type.ChassisColor].items.Find(c1=>c1.name==ai.aiChassisColorName);
+					var c = ItemDatabase.Instance.cosmetics[(int)CosmeticData.CosmeticType.ChassisColor].items.Find(c1=>c1.name==ai.aiChassisColorName);
 					if(c != null)
 					{
 						k.ApplyCosmetic(c);
@@ -197,7 +197,7 @@ public class RaceManager : MonoBehaviour {
 
 				if (!string.IsNullOrEmpty(ai.aiKartDecalsName))
 				{
-					var c = ItemDatabase.Instance.cosmetics[(int)CosmeticData.Type.Decals].items.Find(c1=>c1.name==ai.aiKartDecalsName);
+					var c = ItemDatabase.Instance.cosmetics[(int)CosmeticData.CosmeticType.KartDecals].items.Find(c1=>c1.name==ai.aiKartDecalsName);
 					if(c != null)
 					{
 						k.ApplyCosmetic(c);
@@ -346,7 +346,7 @@ public class RaceManager : MonoBehaviour {
 							if (b.engineHPIncrease > 0)
 							{
 								playerEngine.torqueMultiplier += b.engineHPIncrease;
-								if (b.type == Booster.Type.nitro)
+								if (b.type == Booster.Type.PenriteOil)
 									playerEngine.CreateParticleEmitter("ExhaustBlueprint");
 							}
 

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using BrameRel;
+using RaceTrack = BrameRel.RaceTrack;
 
 /// <summary>
 /// An NGUI menu displayed on top of racing that handles user input and

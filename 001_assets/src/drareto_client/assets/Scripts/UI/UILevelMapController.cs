@@ -101,7 +101,7 @@ public class UILevelMapController : UIsingletonAccess
 		{
 			Vector3 pos = transform.localPosition;
 			pos.x = 682;
-			if (previousState == UISingleplayerMenu.State.none) 
+			if (previousState == UISingleplayerMenu.State.nullState) 
 				pos.y /= 2;
 			transform.localPosition = pos;
 			transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
@@ -339,7 +339,7 @@ public class UILevelMapController : UIsingletonAccess
 
 	public void OnClick()
 	{
-		if (modeMenu.state == UIModeMenu.State.none)
+		if (modeMenu.state == UIModeMenu.State.dualview)
 			modeMenu.ChangeStateTo(UIModeMenu.State.singleplayer);
 	}
 }

@@ -185,10 +185,6 @@ namespace BrameRel.RaceTrack
 					
 					float multiplier = 1f;
 					Vector3 anchorPos = decoupledPositions[(int)vertDef.anchor];
-					if (vertDef.anchor == TrackCrossSection.VertexPosAnchor.EdgeOfRoad)
-					{
-						multiplier = offset.x < 0 ? trackSplineTransform.leftKerb : trackSplineTransform.rightKerb;
-					}
 				
 					vertLoop[vertIdx] = anchorPos + trackSplineTransform.right * (offset.x * multiplier) + trackSplineTransform.up * offset.y;
 				

@@ -116,7 +116,7 @@ public class UILevelMapNode : UIsingletonAccess
 		UI.modeMenu.singleplayerMenu.levelMap.OnRoundSelected(this);
 	}
 
-	public void ChangeState(RoundDatabase.Round.State state, bool animated, Action action = null){
+	public void ChangeState(RoundDatabase.Round.State state, bool animated = true, Action action = null){
 		switch(state){
 		case RoundDatabase.Round.State.hidden:
 			Hide (action);

@@ -16,7 +16,7 @@ public class UIskipRoundButton : MonoBehaviour
     {
         if ( !Tutorial.active )
         {
-            Booster skipRoundsBooster = ItemDatabase.Instance.boosters[(int)Booster.type.skipRound];
+            Booster skipRoundsBooster = ItemDatabase.Instance.boosters[(int)Booster.Type.skipRound];
             UImanager.Instance.common.skipRoundPopup.Open(skipRoundsBooster);
         }
     }

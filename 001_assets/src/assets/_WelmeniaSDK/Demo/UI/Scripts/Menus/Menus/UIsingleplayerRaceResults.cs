@@ -156,7 +156,7 @@ public class UIsingleplayerRaceResults : UImenu
  
     void ShowSkipStageBtn()
     {
-        skipStagePriceLabel.text = ItemDatabase.Instance.boosters[(int)Booster.type.skipRound].price.ToString("N0");
+        skipStagePriceLabel.text = ItemDatabase.Instance.boosters[(int)Booster.Type.skipRound].price.ToString("N0");
 		skipStageBtn.SetActive(true);
 	}
  
@@ -265,7 +265,7 @@ public class UIsingleplayerRaceResults : UImenu
     {
         if( game.playerSettings.CurrentRoundData.stars == 0 )
         {
-            Booster skipStageBooster = ItemDatabase.Instance.boosters[(int)Booster.type.skipRound];
+            Booster skipStageBooster = ItemDatabase.Instance.boosters[(int)Booster.Type.skipRound];
             bool affordable = skipStageBooster.price.isAffordable(CurrencyType.gems);
             if (affordable)
             {

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class AchievementData
+{
+	public int completedSteps { get; set; }
+}

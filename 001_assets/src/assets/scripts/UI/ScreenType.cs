@@ -1,0 +1,5 @@
+public enum ScreenType {
+	iphoneWide,
+	iphone,
+	ipad
+}

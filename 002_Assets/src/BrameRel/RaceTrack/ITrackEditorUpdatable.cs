@@ -1,0 +1,7 @@
+namespace BrameRel.RaceTrack
+{
+	public interface ITrackEditorUpdatable
+	{
+		void OnGenerateMesh(Environment.Environment environment);
+	}
+}

@@ -1,0 +1,7 @@
+namespace BrameRel.RaceTrack
+{
+	public interface ITrackItemSetContainer
+	{
+		TrackItemManager.TrackItemSet TrackItems { get; set; }
+	}
+}
