@@ -112,13 +112,13 @@ namespace UnityEngine
 			foreach (var f in Serialized(o.GetType()))
 			{
 				var v = f.GetValue(o);
-				var n = Fill(v, f.FieldType, depth);
+				var n = Default(v, f.FieldType, depth);
 				if (n != v || f.FieldType.IsValueType && IsComposite(f.FieldType))
 					f.SetValue(o, n);
 			}
 		}
 
-		static object Fill(object v, Type t, int depth)
+		static object Default(object v, Type t, int depth)
 		{
 			if (t == typeof(string))
 				return v ?? "";
@@ -128,10 +128,10 @@ namespace UnityEngine
 				var list = (IList)(v ?? (t.IsArray ? Array.CreateInstance(e, 0) : Activator.CreateInstance(t)));
 				if (e == typeof(string) || IsComposite(e) && depth < MaxDepth)
 					for (int i = 0; i < list.Count; i++)
-						list[i] = Fill(list[i], e, depth + 1);
+						list[i] = Default(list[i], e, depth + 1);
 				return list;
 			}
-			if (!IsComposite(t) || depth > MaxDepth || v == null && t.IsValueType)
+			if (!IsComposite(t) || depth > MaxDepth)
 				return v;
 			v = v ?? New(t);
 			if (!IsUnityValue(t))

@@ -62,30 +62,32 @@ namespace UnityEngine
 					(o as ScriptableObject)?.Created();
 					return o;
 				}
-				var pending = new List<KeyValuePair<Component, JsonElement>>();
-				var root = Build(e, name, null, pending);
+				var pending = new List<(Component c, JsonElement e, GameObject scope)>();
+				var root = Build(e, name, null, pending, null);
 				register(root);
 				foreach (var p in pending)
-					Fill(p.Key, p.Value, root, true);
+					Fill(p.c, p.e, p.scope, true);
 				return root;
 			}
 		}
 
-		static GameObject Build(JsonElement e, string name, Transform parent, List<KeyValuePair<Component, JsonElement>> pending)
+		// a child {"prefab": "Views/X", ...} is that file's object built in place ("#" paths inside it start at its root);
+		// the entry's own name, layer, tag, position, rotation, scale and active override the file's
+		static GameObject Build(JsonElement e, string name, Transform parent, List<(Component c, JsonElement e, GameObject scope)> pending, GameObject scope)
 		{
-			var go = new GameObject(e.TryGetProperty("name", out var v) ? v.GetString() : name, true);
-			if (parent != null)
-				go.transform.SetParent(parent, false);
-			if (e.TryGetProperty("layer", out v))
-				go.layer = v.GetInt32();
-			if (e.TryGetProperty("tag", out v))
-				go.tag = v.GetString();
-			if (e.TryGetProperty("position", out v))
-				go.transform.localPosition = (Vector3)Read(v, typeof(Vector3), null);
-			if (e.TryGetProperty("rotation", out v))
-				go.transform.localRotation = (Quaternion)Read(v, typeof(Quaternion), null);
-			if (e.TryGetProperty("scale", out v))
-				go.transform.localScale = (Vector3)Read(v, typeof(Vector3), null);
+			JsonElement v;
+			if (e.TryGetProperty("prefab", out var inc))
+			{
+				var file = JsonDocument.Parse(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Resources", inc.GetString() + ".json")), options);
+				var included = Build(file.RootElement, Path.GetFileName(inc.GetString()), parent, pending, null);
+				Place(included, e, null);
+				if (e.TryGetProperty("active", out v))
+					included.SetActive(v.GetBoolean());
+				return included;
+			}
+			var go = new GameObject(e.TryGetProperty("name", out v) ? v.GetString() : name, true);
+			scope = scope ?? go;
+			Place(go, e, parent);
 			if (e.TryGetProperty("components", out v))
 			{
 				foreach (var c in v.EnumerateArray())
@@ -99,20 +101,39 @@ namespace UnityEngine
 					}
 					var comp = t == typeof(Transform) ? go.transform : go.AddComponentNoAwake(t);
 					InitDefaults(comp);
-					pending.Add(new KeyValuePair<Component, JsonElement>(comp, c));
+					pending.Add((comp, c, scope));
 				}
-				foreach (var p in pending.Where(p => p.Key.gameObject == go).ToArray())
-					foreach (RequireComponent r in p.Key.GetType().GetCustomAttributes(typeof(RequireComponent), true))
+				foreach (var p in pending.Where(p => p.c.gameObject == go).ToArray())
+					foreach (RequireComponent r in p.c.GetType().GetCustomAttributes(typeof(RequireComponent), true))
 						foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
 							if (t != null && go.GetComponent(t) == null)
 								InitDefaults(go.AddComponentNoAwake(t));
 			}
 			if (e.TryGetProperty("children", out v))
 				foreach (var c in v.EnumerateArray())
-					Build(c, "GameObject", go.transform, pending);
+					Build(c, "GameObject", go.transform, pending, scope);
 			if (e.TryGetProperty("active", out v))
 				go.SetActive(v.GetBoolean());
 			return go;
+		}
+
+		static void Place(GameObject go, JsonElement e, Transform parent)
+		{
+			JsonElement v;
+			if (parent != null)
+				go.transform.SetParent(parent, false);
+			if (e.TryGetProperty("name", out v))
+				go.name = v.GetString();
+			if (e.TryGetProperty("layer", out v))
+				go.layer = v.GetInt32();
+			if (e.TryGetProperty("tag", out v))
+				go.tag = v.GetString();
+			if (e.TryGetProperty("position", out v))
+				go.transform.localPosition = (Vector3)Read(v, typeof(Vector3), null);
+			if (e.TryGetProperty("rotation", out v))
+				go.transform.localRotation = (Quaternion)Read(v, typeof(Quaternion), null);
+			if (e.TryGetProperty("scale", out v))
+				go.transform.localScale = (Vector3)Read(v, typeof(Vector3), null);
 		}
 
 		static void Fill(object o, JsonElement e, GameObject root, bool top)

@@ -234,6 +234,17 @@ public class Tutorial : MonoBehaviour
     
     }
 	
+	public enum EVENTS
+	{
+		TUTORIAL_RACE_ACCELERATE = 2,
+		TUTORIAL_RACE_8 = 7
+	}
+
+	public static bool DoStep(EVENTS e)
+	{
+		return DoStep((int)e);
+	}
+
 	public static bool DoStep(int Id)
 	{
 		return (Instance.doStep(Id));

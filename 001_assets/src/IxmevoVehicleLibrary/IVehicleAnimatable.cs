@@ -1,0 +1,8 @@
+public interface IVehicleAnimatable
+{
+	float GetNormalisedSteeringAngle();
+	float GetSteeringAngleLeft();
+	float GetSteeringAngleRight();
+	float GetNormalisedThrottlePosition();
+	float GetWheelRotationSpeed();
+}

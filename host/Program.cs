@@ -1,0 +1,160 @@
+// The start: does what Unity's player does for this game and no more. It registers the scenes (each one the
+// prefabs under Resources/Scenes/<scene>/ that the scene held), loads "Loader", runs frames on game time and
+// takes the player's commands, one a line, from standard input (see README).
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+	public static class Program
+	{
+		// per scene, its root objects in the order the scene creates them
+		static readonly string[][] scenes =
+		{
+			new[] { "Loader", "UIGameLoader" },
+			new[] { "Main", "UI Root", "Tutorial", "GameManager" },
+			new[] { "Menus", "UIstartMenuBackground", "UIMultiplayerLobbyScene" },
+			new[] { "Race" },
+		};
+
+		public static void RegisterScenes()
+		{
+			foreach (string[] scene in scenes)
+			{
+				string name = scene[0];
+				string[] roots = scene.Skip(1).ToArray();
+				EngineHost.RegisterScene(name, () =>
+				{
+					foreach (string root in roots)
+					{
+						GameObject prefab = Resources.Load<GameObject>("Scenes/" + name + "/" + root);
+						if (prefab == null)
+						{
+							Debug.LogError("Scene " + name + " has no object Resources/Scenes/" + name + "/" + root);
+							continue;
+						}
+						GameObject go = (GameObject)Object.Instantiate(prefab);
+						go.name = prefab.name;
+					}
+				});
+			}
+		}
+
+		public static void Main()
+		{
+			RegisterScenes();
+			Application.LoadLevel("Loader");
+			EngineHost.Step();
+			string line;
+			while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
+			{
+				string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+				if (words.Length == 0)
+				{
+					continue;
+				}
+				string arg = words.Length > 1 ? words[1].Trim() : "";
+				if (words[0] == "quit")
+				{
+					break;
+				}
+				try
+				{
+					Run(words[0], arg);
+				}
+				catch (Exception e)
+				{
+					Console.WriteLine("! " + e.Message);
+				}
+			}
+			EngineHost.SendApplicationMessage("OnApplicationQuit");
+		}
+
+		public static void Run(string command, string arg)
+		{
+			switch (command)
+			{
+				case "tap": UICamera.HostClick(Find(arg)); break;
+				case "press": UICamera.HostPress(Find(arg), true); break;
+				case "release": UICamera.HostPress(Find(arg), false); break;
+				case "drag":
+					int cut = arg.LastIndexOf(' ', arg.LastIndexOf(' ') - 1);
+					string[] d = arg.Substring(cut + 1).Split(' ');
+					UICamera.HostDrag(Find(arg.Substring(0, cut)), new Vector2(Number(d[0]), Number(d[1])));
+					break;
+				case "key": Input.PressKey(Key(arg)); EngineHost.Step(); return;
+				case "hold": Input.SetKey(Key(arg), true); break;
+				case "free": Input.SetKey(Key(arg), false); break;
+				case "tilt": Input.SetAcceleration(new Vector3(Number(arg), 0f, 0f)); break;
+				case "wait": EngineHost.Run(Number(arg)); return;
+				case "screen": Console.Write(Screen()); return;
+				default: Console.WriteLine("! unknown command " + command); return;
+			}
+			EngineHost.Step();
+		}
+
+		static GameObject Find(string path)
+		{
+			GameObject go = EngineHost.Find(path);
+			if (go == null)
+			{
+				throw new ArgumentException("no object " + path);
+			}
+			return go;
+		}
+
+		static KeyCode Key(string name)
+		{
+			return Enum.Parse<KeyCode>(name, true);
+		}
+
+		static float Number(string text)
+		{
+			return float.Parse(text, CultureInfo.InvariantCulture);
+		}
+
+		// the loaded scene and every active widget: path, label text, sprite, and whether a button is enabled
+		public static string Screen()
+		{
+			StringBuilder text = new StringBuilder("scene " + Application.loadedLevelName + "\n");
+			foreach (GameObject root in EngineHost.RootObjects.Where(r => r.activeInHierarchy))
+			{
+				foreach (Transform t in root.GetComponentsInChildren<Transform>())
+				{
+					UIWidget widget = t.GetComponent<UIWidget>();
+					UIButton button = t.GetComponent<UIButton>();
+					if (widget == null && button == null)
+					{
+						continue;
+					}
+					text.Append("  " + Path(t));
+					UILabel label = widget as UILabel;
+					if (label != null && label.text != "")
+					{
+						text.Append(" \"" + label.text.Replace("\n", "\\n") + "\"");
+					}
+					UI2DSprite sprite = widget as UI2DSprite;
+					if (sprite != null && sprite.sprite2D != null)
+					{
+						text.Append(" [" + sprite.sprite2D.name + "]");
+					}
+					if (button != null)
+					{
+						text.Append(button.isEnabled ? " (button)" : " (button, disabled)");
+					}
+					text.Append("\n");
+				}
+			}
+			return text.ToString();
+		}
+
+		static string Path(Transform t)
+		{
+			return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+		}
+	}
+}
