@@ -65,11 +65,18 @@ namespace UnityEngine
 				var pending = new List<(Component c, JsonElement e, GameObject scope)>();
 				var root = Build(e, name, null, pending, null);
 				register(root);
+				var outer = fileRoot;
+				fileRoot = root;
 				foreach (var p in pending)
 					Fill(p.c, p.e, p.scope, true);
+				fileRoot = outer;
 				return root;
 			}
 		}
+
+		// the root of the file being loaded: a "#" path not found inside an included file is looked up from here
+		[ThreadStatic]
+		static GameObject fileRoot;
 
 		// a child {"prefab": "Views/X", ...} is that file's object built in place ("#" paths inside it start at its root);
 		// the entry's own name, layer, tag, position, rotation, scale and active override the file's
@@ -227,7 +234,7 @@ namespace UnityEngine
 			}
 			if (!s.StartsWith("#"))
 				return Resources.Load(s.TrimStart('@'), t);
-			var tr = root == null ? null : s.Length == 1 ? root.transform : root.transform.Find(s.Substring(1));
+			var tr = root == null ? null : s.Length == 1 ? root.transform : root.transform.Find(s.Substring(1)) ?? fileRoot.transform.Find(s.Substring(1));
 			if (tr == null)
 				Debug.LogWarning("Resources: no object " + s + " in " + (root == null ? "an asset" : root.name));
 			return tr == null ? null : As(tr.gameObject, t);

@@ -14,7 +14,7 @@ namespace UnityEngine
 
 		public Bounds bounds { get; set; }
 		public int vertexCount { get { return verts.Length; } }
-		public Vector3[] vertices { get { return Copy(verts); } set { verts = Copy(value); } }
+		public Vector3[] vertices { get { return Copy(verts); } set { verts = Copy(value); RecalculateBounds(); } }
 		public Vector3[] normals { get { return Copy(norms); } set { norms = Copy(value); } }
 		public Vector4[] tangents { get { return Copy(tans); } set { tans = Copy(value); } }
 		public Vector2[] uv { get { return Copy(uvs); } set { uvs = Copy(value); } }
