@@ -97,14 +97,34 @@ namespace Host
 			EngineHost.Step();
 		}
 
+		// a path from a scene root; "Name[2]" is the third of the children that share that name
 		static GameObject Find(string path)
 		{
-			GameObject go = EngineHost.Find(path);
-			if (go == null)
+			string[] parts = path.Split('/');
+			GameObject root = EngineHost.RootObjects.FirstOrDefault(r => r.name == parts[0]);
+			Transform t = root == null ? null : root.transform;
+			for (int i = 1; t != null && i < parts.Length; i++)
+			{
+				string name = parts[i];
+				int n = 0;
+				int open = name.LastIndexOf('[');
+				if (name.EndsWith("]") && open > 0)
+				{
+					n = int.Parse(name.Substring(open + 1, name.Length - open - 2));
+					name = name.Substring(0, open);
+				}
+				t = Children(t).Where(c => c.name == name).ElementAtOrDefault(n);
+			}
+			if (t == null)
 			{
 				throw new ArgumentException("no object " + path);
 			}
-			return go;
+			return t.gameObject;
+		}
+
+		static Transform[] Children(Transform t)
+		{
+			return Enumerable.Range(0, t.childCount).Select(t.GetChild).ToArray();
 		}
 
 		static KeyCode Key(string name)
@@ -154,7 +174,12 @@ namespace Host
 
 		static string Path(Transform t)
 		{
-			return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+			if (t.parent == null)
+			{
+				return t.name;
+			}
+			Transform[] twins = Children(t.parent).Where(c => c.name == t.name).ToArray();
+			return Path(t.parent) + "/" + t.name + (twins.Length > 1 ? "[" + Array.IndexOf(twins, t) + "]" : "");
 		}
 	}
 }

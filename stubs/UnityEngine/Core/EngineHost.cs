@@ -139,6 +139,7 @@ namespace UnityEngine
 			Time.Reset();
 			Input.Clear();
 			PlayerPrefs.Reload();
+			Resources.Clear();
 		}
 
 		static void LoadPendingLevel()

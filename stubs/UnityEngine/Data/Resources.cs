@@ -73,6 +73,13 @@ namespace UnityEngine
 				.Select(f => Load(Path.GetRelativePath(Root, f).Replace('\\', '/')[..^5], systemTypeInstance)).Where(o => o != null).ToArray();
 		}
 
+		// for EngineHost.Reset: a new world loads its assets anew, as a new process would
+		internal static void Clear()
+		{
+			lock (loaded)
+				loaded.Clear();
+		}
+
 		public static void UnloadUnusedAssets()
 		{
 		}
