@@ -234,7 +234,8 @@ namespace UnityEngine
 			}
 			if (!s.StartsWith("#"))
 				return Resources.Load(s.TrimStart('@'), t);
-			var tr = root == null ? null : s.Length == 1 ? root.transform : root.transform.Find(s.Substring(1)) ?? fileRoot.transform.Find(s.Substring(1));
+			// "#/" is the root of the file being loaded (from inside an included file)
+			var tr = root == null ? null : s == "#/" ? fileRoot.transform : s.Length == 1 ? root.transform : root.transform.Find(s.Substring(1)) ?? fileRoot.transform.Find(s.Substring(1));
 			if (tr == null)
 				Debug.LogWarning("Resources: no object " + s + " in " + (root == null ? "an asset" : root.name));
 			return tr == null ? null : As(tr.gameObject, t);
