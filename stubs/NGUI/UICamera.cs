@@ -30,20 +30,30 @@ public class UICamera : MonoBehaviour
 		if (NGUITools.GetActive(go)) go.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
 	}
 
+	// a touch reaches an object through its collider, which a disabled button has switched off
+	static bool Hit(GameObject go)
+	{
+		UIButton button = go.GetComponent<UIButton>();
+		return button == null || button.isEnabled;
+	}
+
 	public static void HostClick(GameObject go)
 	{
+		if (!Hit(go)) return;
 		Touch(go);
 		Notify(go, "OnClick", null);
 	}
 
 	public static void HostPress(GameObject go, bool pressed)
 	{
+		if (!Hit(go)) return;
 		if (pressed) Touch(go);
 		Notify(go, "OnPress", pressed);
 	}
 
 	public static void HostDrag(GameObject go, Vector2 delta)
 	{
+		if (!Hit(go)) return;
 		currentTouch.delta = delta;
 		currentTouch.pos += delta;
 		currentTouch.totalDelta += delta;

@@ -1,5 +1,6 @@
 // Stand-in for Unity's player loop and scene loading: the host's handle on the engine stand-in (see README).
 using System;
+using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -167,12 +168,13 @@ namespace UnityEngine
 					Call(behaviours[i], "OnLevelWasLoaded", index);
 		}
 
+		// only behaviours running when the phase begins get it: one switched on during the phase waits for the next frame
 		static void Send(string message)
 		{
-			int n = behaviours.Count;
-			for (int i = 0; i < n; i++)
-				if (behaviours[i].started && behaviours[i].Running)
-					Call(behaviours[i], message);
+			MonoBehaviour[] due = behaviours.Where(b => b.started && b.Running).ToArray();
+			foreach (MonoBehaviour b in due)
+				if (b.Running)
+					Call(b, message);
 		}
 
 		static void Resume(int kind)
