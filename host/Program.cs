@@ -145,8 +145,8 @@ namespace Host
 			{
 				foreach (Transform t in root.GetComponentsInChildren<Transform>())
 				{
-					UIWidget widget = t.GetComponent<UIWidget>();
-					UIButton button = t.GetComponent<UIButton>();
+					UIWidget widget = t.GetComponents<UIWidget>().FirstOrDefault(w => w.enabled);
+					UIButton button = t.GetComponents<UIButton>().FirstOrDefault(b => b.enabled);
 					if (widget == null && button == null)
 					{
 						continue;

@@ -122,8 +122,8 @@ namespace UnityEngine
 
 		public Vector3 GetPointVelocity(Vector3 worldPoint) { return v + Vector3.Cross(w, worldPoint - worldCenterOfMass); }
 		public Vector3 GetRelativePointVelocity(Vector3 relativePoint) { return GetPointVelocity(transform.TransformPoint(relativePoint)); }
-		public void MovePosition(Vector3 p) { movePos = p; }
-		public void MoveRotation(Quaternion r) { moveRot = r; }
+		public void MovePosition(Vector3 p) { if (isKinematic) movePos = p; else transform.position = p; }
+		public void MoveRotation(Quaternion r) { if (isKinematic) moveRot = r; else transform.rotation = r; }
 
 		public void Sleep()
 		{

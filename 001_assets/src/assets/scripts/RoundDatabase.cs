@@ -126,7 +126,7 @@ public class RoundDatabase : MonoBehaviour
             {
                 name = this.name,
                 description = this.description,
-                overallRoundNumber = this.roundNumber,
+                overallRoundNumber = this.overallRoundNumber,
                 track = this.track,
                 environment = this.environment,
                 generation = this.generation,
@@ -144,8 +144,8 @@ public class RoundDatabase : MonoBehaviour
                 renderOptions = this.renderOptions.Clone(),
                 trackModelInfo = this.trackModelInfo.Clone(),
                 avatarPopups = this.avatarPopups,
-                avatarInfoPreRace = this.avatarInfoPreRace.Clone(),
-                avatarInfoPostRace = this.avatarInfoPostRace.Clone(),
+                avatarInfoPreRace = this.avatarInfoPreRace,
+                avatarInfoPostRace = this.avatarInfoPostRace,
             };
         }
 

@@ -179,10 +179,7 @@ public class UIRewardView : MonoBehaviour {
 				break;
 		}
 		
-		if (currentReward.type == Reward.Type.WatchVideoAd)
-		{
-			SetTimeAtLastAdViewToNow();				
-		}
+		SetTimeAtLastAdViewToNow();
 				
 		GameManager.Instance.playerSettings.SaveToFile();
 		HideAll();

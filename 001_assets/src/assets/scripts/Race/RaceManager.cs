@@ -692,6 +692,7 @@ public class RaceManager : MonoBehaviour {
 
 	public void OverrideFinishRace(int standing)
 	{
+		LocalPlayer.RacePosition = standing;
 		ChangeState(Finished);
 	}
 

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class UIinfoPopup : MonoBehaviour {
 	public void Open() {
-		Go.killAllTweensWithTarget(this.gameObject);
+		Go.killAllTweensWithTarget(this.transform);
 		this.transform.localPosition = Vector3.down * 1500;
 		this.gameObject.SetActive(true);
 
@@ -13,7 +13,7 @@ public class UIinfoPopup : MonoBehaviour {
 	}
 
 	public void Close() {
-		Go.killAllTweensWithTarget(this.gameObject);
+		Go.killAllTweensWithTarget(this.transform);
 		this.gameObject.SetActive(true);
 
 		Go.to(this.transform, 0.7f, new GoTweenConfig()

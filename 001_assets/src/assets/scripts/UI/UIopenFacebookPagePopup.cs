@@ -4,7 +4,7 @@ public class UIopenFacebookPagePopup : MonoBehaviour
 {
     public void Open() 
     {
-        Go.killAllTweensWithTarget(this.gameObject);
+        Go.killAllTweensWithTarget(this.transform);
         transform.localPosition = Vector3.down * 1500f;
         gameObject.SetActive(true);
 
@@ -15,7 +15,7 @@ public class UIopenFacebookPagePopup : MonoBehaviour
 
     public void OnCloseBtn()
     {
-        Go.killAllTweensWithTarget(this.gameObject);
+        Go.killAllTweensWithTarget(this.transform);
         gameObject.SetActive(true);
 
         Go.to(transform, 0.7f, new GoTweenConfig()
@@ -28,7 +28,7 @@ public class UIopenFacebookPagePopup : MonoBehaviour
 
     public void OnOKbtn()
     {
-        Go.killAllTweensWithTarget(this.gameObject);
+        Go.killAllTweensWithTarget(this.transform);
         gameObject.SetActive(true);
 
         Go.to(transform, 0.7f, new GoTweenConfig()

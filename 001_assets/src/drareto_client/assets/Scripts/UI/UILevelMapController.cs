@@ -101,7 +101,7 @@ public class UILevelMapController : UIsingletonAccess
 		{
 			Vector3 pos = transform.localPosition;
 			pos.x = 682;
-			if (previousState == UISingleplayerMenu.State.nullState) 
+			if (previousState != UISingleplayerMenu.State.halfScreen) 
 				pos.y /= 2;
 			transform.localPosition = pos;
 			transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
