@@ -84,8 +84,10 @@ namespace Host
 				case "drag":
 					int cut = arg.LastIndexOf(' ', arg.LastIndexOf(' ') - 1);
 					string[] d = arg.Substring(cut + 1).Split(' ');
-					UICamera.HostDrag(Find(arg.Substring(0, cut)), new Vector2(Number(d[0]), Number(d[1])));
-					break;
+					Vector2 delta = new Vector2(Number(d[0]), Number(d[1]));
+					UICamera.HostDrag(Find(arg.Substring(0, cut)), delta);
+					Finger(UICamera.currentTouch.pos - delta, delta);
+					return;
 				case "key": Input.PressKey(Key(arg)); EngineHost.Step(); return;
 				case "hold": Input.SetKey(Key(arg), true); break;
 				case "free": Input.SetKey(Key(arg), false); break;
@@ -95,6 +97,19 @@ namespace Host
 				default: Console.WriteLine("! unknown command " + command); return;
 			}
 			EngineHost.Step();
+		}
+
+		// the same drag as a finger on the screen, for what reads Input's touches (TouchKit's gestures)
+		static void Finger(Vector2 at, Vector2 delta)
+		{
+			TouchPhase[] phases = { TouchPhase.Began, TouchPhase.Moved, TouchPhase.Moved, TouchPhase.Ended };
+			foreach (TouchPhase phase in phases)
+			{
+				Vector2 step = phase == TouchPhase.Moved ? delta / 2f : Vector2.zero;
+				at += step;
+				Input.SetTouches(new[] { new Touch { position = at, deltaPosition = step, deltaTime = Time.deltaTime, phase = phase } });
+				EngineHost.Step();
+			}
 		}
 
 		// a path from a scene root; "Name[2]" is the third of the children that share that name

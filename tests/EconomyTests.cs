@@ -105,6 +105,32 @@ public class EconomyTests
 		Assert.Equal("helmet02", s.Driver.SelectedHelmet.saveKey);
 	}
 
+	// one finger circling the preview kart on screen (TouchKit reads Input.touches; the host's drag sends only OnDrag)
+	static void Finger(TouchPhase phase, float x, float y)
+	{
+		Input.SetTouches(new[] { new Touch { fingerId = 0, phase = phase, position = new Vector2(x, y) } });
+		EngineHost.Step();
+	}
+
+	[Fact]
+	public void ASwipeRoundThePreviewSpinsTheKart_LeavingTheShopStopsIt()
+	{
+		Start(0, 0, 1);
+		Tap("UI Root/StartMenu/ShopButton", 2f);
+		ShopPreview preview = UnityEngine.Object.FindObjectOfType<ShopPreview>();
+		float x = preview.shopCam.GetComponent<Camera>().WorldToScreenPoint(preview.kartContainer.position).x;
+		Finger(TouchPhase.Began, x + 100f, 0f);
+		Finger(TouchPhase.Moved, x + 100f, 100f);
+		Finger(TouchPhase.Ended, x + 100f, 100f);
+		Assert.Equal(45f, preview.kartContainer.localEulerAngles.y, 1);
+
+		Tap("UI Root/Common/BackAndLives/BackBtn");
+		Finger(TouchPhase.Began, x + 100f, 100f);
+		Finger(TouchPhase.Moved, x, 100f);
+		Finger(TouchPhase.Ended, x, 100f);
+		Assert.Equal(0f, preview.kartContainer.localEulerAngles.y, 1);
+	}
+
 	[Fact]
 	public void UpgradesRaiseThePricePerPip_FitnessSetsLifeRegen_NationalityAndNumberAreSaved()
 	{

@@ -149,7 +149,7 @@ public class MenuTests
 	{
 		string dir = BootTests.Boot();
 		Save.roundData[0].stars = firstStars;
-		Save.roundData[1].state = second;
+		Save.roundData[1].state = Save.roundData[3].state = second;   // round 4 has a blue node
 		Save.SaveToFile();
 		BootToModeMenu(dir);
 		Tap("UI Root/ModeMenu/SingleplayerMenu/HalfScreenGroup/SingleplayerBtn");
@@ -168,6 +168,8 @@ public class MenuTests
 		Assert.Equal(new[] { true, true, true }, System.Array.ConvertAll(MapNode(1).stars, s => s.activeSelf));
 		Assert.True(MapNode(2).btn.isEnabled);
 		Assert.Equal(new[] { false, false, false }, System.Array.ConvertAll(MapNode(2).stars, s => s.activeSelf));
+		Assert.Equal("node blue", MapNode(4).unlockedSprite.sprite2D.name);
+		Assert.Equal(ModeMenu.singleplayerMenu.levelMap.nodeSkins[2].NumColor, MapNode(4).numLabel.color);
 		UILevelMapNode third = MapNode(3);
 		Assert.False(third.btn.isEnabled);
 		Assert.True(third.lockedSprite.activeSelf);

@@ -8,6 +8,7 @@ public class UIButton : MonoBehaviour
 	public Color pressed = new Color(183f / 255f, 163f / 255f, 123f / 255f);
 	public Color disabledColor = Color.grey;
 	public List<EventDelegate> onClick = new List<EventDelegate>();
+	public GameObject tweenTarget;
 	[SerializeField] Sprite mNormalSprite2D;
 	[SerializeField] bool mDisabled;
 	Color mDefaultColor;
@@ -44,8 +45,8 @@ public class UIButton : MonoBehaviour
 		set
 		{
 			mNormalSprite2D = value;
-			UI2DSprite sprite = GetComponent<UI2DSprite>();
-			if (sprite != null && isEnabled) sprite.sprite2D = value;
+			UI2DSprite sprite = (tweenTarget != null ? tweenTarget : gameObject).GetComponent<UI2DSprite>();
+			if (sprite != null) sprite.sprite2D = value;
 		}
 	}
 

@@ -121,14 +121,13 @@ public class VehicleRaceLogic : Photon.MonoBehaviour, BrameRel.RaceTrack.IDynami
 				racerInfo.CurrentLapProgression = warmUpTime;
 				racerInfo.UpdateEncodedRaceProgress();
 
-				maxLapProgression = Mathf.Max(maxLapProgression, warmUpTime);
-
 				if (oldPos < 1f && warmUpTime > 2f) { //we have un-lapped, respawn
 					if (racerInfo.IsLocalHuman()) { 
 						Debug.Log("[VehicleRaceLogic] Vehicle un lapping! Re dropping...");
 						ReDropVehicle(maxLapProgression);
 					}
 				} else { 
+					maxLapProgression = Mathf.Max(maxLapProgression, warmUpTime);
 					if (oldPos > 2f && warmUpTime < 1f && warmUpTime >= 0f) { //we've sampled momentarily over the start/finish line
 						maxLapProgression = warmUpTime;
 						if (!IsDemo)

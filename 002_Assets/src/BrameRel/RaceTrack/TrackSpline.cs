@@ -370,7 +370,7 @@ namespace BrameRel.RaceTrack {
 
 		}
 		// search in the given range for the normal on spline.
-		public Vector3 GetNearestPointOnSpline(Vector3 point, ref float warmUpTime, ref float lastDeltaSplineStep, float splineStart = 0f, float splineEnd = float.PositiveInfinity)
+		public Vector3 GetNearestPointOnSpline(Vector3 point, ref float warmUpTime, ref float lastDeltaSplineStep, float splineStart = float.NegativeInfinity, float splineEnd = float.PositiveInfinity)
 		{
 			//set up crude accuracy, we will make this more accurate by looping to our required accuracy.
 			float maxAccuracy = 0.025f;

@@ -190,6 +190,7 @@ public class UILevelMapNode : UIsingletonAccess
 			
 			btn.isEnabled = true;
 		}else{
+			btn.normalSprite2D = skin.sprite;
 			unlockedSprite.gameObject.SetActive(true);
 			starsContainer.SetActive(true);
 			shadow.SetActive(true);
