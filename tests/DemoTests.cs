@@ -1,3 +1,4 @@
+using System.Linq;
 using BrameRel.RaceTrack;
 using UnityEngine;
 using Xunit;
@@ -61,6 +62,26 @@ public class DemoTests
 		Assert.True(demo.gameObject.activeInHierarchy);
 		Assert.True(kart == null);
 		Assert.True(Drive(demo.GetComponentInChildren<VehicleRaceLogic>(), 2f) > 0.5f);
+	}
+
+	[Fact]
+	public void DriversPosingPutsThePlayersDriverAndDriversFiveAndSixInPlaceWithThePlayersKart()
+	{
+		BootTests.Boot();
+		UIstartMenuBackground background = Object.FindObjectOfType<UIstartMenuBackground>();
+		background.backgroundScene = UIstartMenuBackground.BackgroundScene.DriversPosing;
+		background.Open();
+		EngineHost.Run(0.5f);
+		Assert.False(background.demoScene.gameObject.activeSelf);
+		DriverData[] drivers = { GameManager.Instance.playerSettings.Driver, ItemDatabase.Instance.drivers[5], ItemDatabase.Instance.drivers[6] };
+		for (int i = 0; i < 3; i++)
+		{
+			Animation driver = background.driverPositions[i].GetComponentInChildren<Animation>();
+			Assert.Equal("Driver_" + drivers[i].driverName, driver.name);
+			Assert.True(driver.IsPlaying("Idle"));
+		}
+		string[] wheels = { "wheelFL", "wheelFR", "wheelRL", "wheelRR" };
+		Assert.Equal(4, background.kartPosition.GetComponentInChildren<VehicleAnimator>().GetComponentsInChildren<Transform>().Count(t => wheels.Contains(t.name)));
 	}
 
 	[Fact]
