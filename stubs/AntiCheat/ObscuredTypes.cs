@@ -17,8 +17,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
 		public static implicit operator ObscuredInt(int value) { return new ObscuredInt(value); }
 		public static implicit operator int(ObscuredInt value) { return value.hiddenValue; }
-		public static ObscuredInt operator ++(ObscuredInt value) { return new ObscuredInt(value.hiddenValue + 1); }
-		public static ObscuredInt operator --(ObscuredInt value) { return new ObscuredInt(value.hiddenValue - 1); }
 		public bool Equals(ObscuredInt other) { return hiddenValue == other.hiddenValue; }
 		public override bool Equals(object obj) { return obj is ObscuredInt o && Equals(o); }
 		public override int GetHashCode() { return hiddenValue.GetHashCode(); }

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public enum GoEaseType { Linear, QuadIn, QuadOut, QuartIn, SineInOut, CircOut, BackIn, BackOut, ElasticOut }
 
-public enum GoLoopType { RestartFromBeginning, PingPong }
+public enum GoLoopType { PingPong = 1 }
 
 public enum GoUpdateType { Update, TimeScaleIndependentUpdate }
 

@@ -3,12 +3,11 @@ using UnityEngine;
 
 public class UICamera : MonoBehaviour
 {
-	public enum ClickNotification { None, Always, BasedOnDelta }
+	public enum ClickNotification { Always = 1, BasedOnDelta }
 
 	public class MouseOrTouch
 	{
 		public Vector2 pos;
-		public Vector2 delta;
 		public Vector2 totalDelta;
 		public ClickNotification clickNotification = ClickNotification.Always;
 	}
@@ -54,7 +53,6 @@ public class UICamera : MonoBehaviour
 	public static void HostDrag(GameObject go, Vector2 delta)
 	{
 		if (!Hit(go)) return;
-		currentTouch.delta = delta;
 		currentTouch.pos += delta;
 		currentTouch.totalDelta += delta;
 		Notify(go, "OnDrag", delta);

@@ -4,70 +4,33 @@ using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut }
-	public enum Style { Once, Loop, PingPong }
-
-	public static UITweener current;
-	public Method method;
-	public Style style;
 	public AnimationCurve animationCurve = new AnimationCurve(new Keyframe(0f, 0f, 0f, 1f), new Keyframe(1f, 1f, 1f, 0f));
-	public bool ignoreTimeScale = true;
-	public float delay;
 	public float duration = 1f;
 	public int tweenGroup;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
-	float mFactor, mWait;
-	bool mStarted;
+	float mFactor;
 	int mDir = 1;
 
 	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
 
 	void Update()
 	{
-		float dt = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-		if (!mStarted)
-		{
-			mStarted = true;
-			mWait = delay;
-		}
-		if (mWait > 0f)
-		{
-			mWait -= dt;
-			if (mWait > 0f) return;
-			dt = -mWait;
-		}
+		float dt = Time.unscaledDeltaTime;
 		mFactor += duration > 0f ? mDir * dt / duration : mDir;
-		if (style == Style.Loop) mFactor -= Mathf.Floor(mFactor);
-		else if (style == Style.PingPong && (mFactor > 1f || mFactor < 0f))
-		{
-			mFactor = mFactor > 1f ? 2f - mFactor : -mFactor;
-			mDir = -mDir;
-		}
-		else if (style == Style.Once && (mDir > 0 ? mFactor >= 1f : mFactor <= 0f))
+		if (mDir > 0 ? mFactor >= 1f : mFactor <= 0f)
 		{
 			mFactor = Mathf.Clamp01(mFactor);
 			Sample(mFactor, true);
 			enabled = false;
-			UITweener before = current;
-			current = this;
 			EventDelegate.Execute(onFinished);
-			current = before;
 			return;
 		}
 		Sample(mFactor, false);
 	}
 
-	void OnDisable()
-	{
-		mStarted = false;
-	}
-
 	public void Sample(float factor, bool isFinished)
 	{
 		float v = Mathf.Clamp01(factor);
-		if (method == Method.EaseIn) v = 1f - Mathf.Cos(v * Mathf.PI * 0.5f);
-		else if (method == Method.EaseOut) v = Mathf.Sin(v * Mathf.PI * 0.5f);
-		else if (method == Method.EaseInOut) v = 0.5f - 0.5f * Mathf.Cos(v * Mathf.PI);
 		if (animationCurve != null && animationCurve.length > 0) v = animationCurve.Evaluate(v);
 		OnUpdate(v);
 	}
@@ -92,7 +55,6 @@ public abstract class UITweener : MonoBehaviour
 
 	public void ResetToBeginning()
 	{
-		mStarted = false;
 		mFactor = mDir < 0 ? 1f : 0f;
 		Sample(mFactor, false);
 	}
@@ -101,11 +63,9 @@ public abstract class UITweener : MonoBehaviour
 	{
 		T t = go.GetComponent<T>();
 		if (t == null) t = go.AddComponent<T>();
-		t.mStarted = false;
 		t.mFactor = 0f;
 		t.mDir = 1;
 		t.duration = duration;
-		t.style = Style.Once;
 		t.animationCurve = null;
 		t.enabled = true;
 		return t;

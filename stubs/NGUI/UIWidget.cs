@@ -7,13 +7,8 @@ public abstract class UIRect : MonoBehaviour
 	[Serializable]
 	public class AnchorPoint
 	{
-		public float relative;
-		public int absolute;
-
 		public void Set(float relative, float absolute)
 		{
-			this.relative = relative;
-			this.absolute = Mathf.RoundToInt(absolute);
 		}
 	}
 
@@ -26,7 +21,7 @@ public abstract class UIRect : MonoBehaviour
 
 public class UIWidget : UIRect
 {
-	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+	public enum Pivot { Left = 3, Center }
 
 	[SerializeField] protected Color mColor = Color.white;
 	[SerializeField] protected Pivot mPivot = Pivot.Center;
@@ -78,5 +73,5 @@ public class UITexture : UIWidget
 
 public static class NGUIText
 {
-	public enum Alignment { Automatic, Left, Center, Right, Justified }
+	public enum Alignment { Automatic, Left }
 }

@@ -18,7 +18,6 @@ public static class PhotonNetwork
 	public static bool autoJoinLobby { get => S.autoJoinLobby; set => S.autoJoinLobby = value; }
 	public static string playerName { get => S.playerName; set => S.playerName = value; }
 	public static bool isMessageQueueRunning { get => S.queueRunning; set => S.queueRunning = value; }
-	public static int sendRateOnSerialize { get => S.sendRate; set => S.sendRate = value; }
 
 	public static void SetPlayerCustomProperties(Hashtable customProperties)
 	{
@@ -132,7 +131,6 @@ sealed class PhotonHandler : MonoBehaviour
 			if (live == null)
 			{
 				GameObject go = new GameObject("PhotonMono");
-				go.hideFlags = HideFlags.HideInHierarchy;
 				DontDestroyOnLoad(go);
 				live = go.AddComponent<PhotonHandler>();
 			}

@@ -10,11 +10,8 @@ namespace UnityEngine.Advertisements
 
 		public static DebugLevel debugLevel { get; set; }
 		public static bool isSupported { get { return true; } }
-		public static bool isInitialized { get; private set; }
-
 		public static void Initialize(string appId, bool testMode = false)
 		{
-			isInitialized = true;
 		}
 
 		public static bool IsReady(string zoneId = null)
@@ -34,5 +31,5 @@ namespace UnityEngine.Advertisements
 		public Action<ShowResult> resultCallback { get; set; }
 	}
 
-	public enum ShowResult { Failed, Skipped, Finished }
+	public enum ShowResult { Finished = 2 }
 }

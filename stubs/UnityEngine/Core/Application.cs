@@ -7,16 +7,13 @@ namespace UnityEngine
 	public static class Time
 	{
 		internal const float frame = 1f / 60f;
-		static double now, fixedNow, unscaledNow;
+		static double now, fixedNow;
 		internal static bool inFixedStep;
 
 		internal static double Now { get { return inFixedStep ? fixedNow : now; } }
 		public static float time { get { return (float)Now; } }
 		public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frame * timeScale; } }
-		public static float unscaledTime { get { return (float)unscaledNow; } }
 		public static float unscaledDeltaTime { get { return frame; } }
-		public static float realtimeSinceStartup { get { return (float)unscaledNow; } }
-		public static float fixedTime { get { return (float)fixedNow; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; private set; }
@@ -24,7 +21,6 @@ namespace UnityEngine
 		internal static void BeginFrame()
 		{
 			frameCount++;
-			unscaledNow += frame;
 			now += (double)frame * timeScale;
 		}
 
@@ -40,7 +36,7 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			now = fixedNow = unscaledNow = 0;
+			now = fixedNow = 0;
 			frameCount = 0;
 			timeScale = 1f;
 			fixedDeltaTime = 0.02f;
@@ -52,9 +48,7 @@ namespace UnityEngine
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static int loadedLevel { get; internal set; } = -1;
 		public static string loadedLevelName { get; internal set; } = "";
-		public static bool isLoadingLevel { get { return EngineHost.pendingLevel >= 0; } }
 
 		public static string persistentDataPath
 		{
@@ -92,12 +86,8 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Console.WriteLine(message ?? "Null"); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Console.WriteLine("Warning: " + (message ?? "Null")); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.WriteLine("Error: " + (message ?? "Null")); }
-		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
 	}
 }

@@ -26,7 +26,7 @@ namespace UnityEngine
 		internal static readonly List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
 		static readonly List<KeyValuePair<Object, double>> doomed = new List<KeyValuePair<Object, double>>();
 		static readonly Dictionary<(Type, string, bool), (MethodInfo, Type)> methods = new Dictionary<(Type, string, bool), (MethodInfo, Type)>();
-		internal static int pendingLevel = -1, fixedSteps;
+		internal static int pendingLevel = -1;
 		internal static bool inEndOfFrame;
 
 		public static bool QuitRequested { get; set; }
@@ -71,13 +71,11 @@ namespace UnityEngine
 			LoadPendingLevel();
 			while (Time.NextFixedStep())
 			{
-				fixedSteps++;
 				Send("FixedUpdate");
 				int n = bodies.Count;
 				for (int i = 0; i < n; i++)
 					if (!bodies[i].destroyed && bodies[i].gameObject.activeInHierarchy)
 						bodies[i].Simulate(Time.fixedDeltaTime);
-				Resume(3);
 			}
 			for (int i = 0; i < behaviours.Count; i++)
 			{
@@ -133,9 +131,7 @@ namespace UnityEngine
 			doomed.Clear();
 			scenes.Clear();
 			pendingLevel = -1;
-			fixedSteps = 0;
 			QuitRequested = false;
-			Application.loadedLevel = -1;
 			Application.loadedLevelName = "";
 			Time.Reset();
 			Input.Clear();
@@ -152,7 +148,6 @@ namespace UnityEngine
 			foreach (GameObject g in RootObjects)
 				if (!g.keepOnLoad)
 					DestroyNow(g);
-			Application.loadedLevel = index;
 			Application.loadedLevelName = scenes[index].Key;
 			try
 			{
@@ -186,7 +181,7 @@ namespace UnityEngine
 				if (c.done || c.owner.destroyed)
 					c.done = true;
 				else if (kind == 0 ? (c.kind == 0 || c.kind == 1 && Time.Now >= c.until - 1e-5) && c.mark < Time.frameCount
-					: c.kind == kind && (kind == 2 ? c.mark <= Time.frameCount : c.mark < fixedSteps))
+					: c.kind == kind && c.mark <= Time.frameCount)
 					c.Resume();
 			}
 		}

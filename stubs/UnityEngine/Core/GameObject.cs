@@ -8,7 +8,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+	public enum SendMessageOptions { DontRequireReceiver = 1 }
 
 	public sealed class GameObject : Object
 	{
@@ -44,7 +44,6 @@ namespace UnityEngine
 		public string tag { get; set; } = "Untagged";
 		public bool activeSelf { get { return selfActive; } }
 		public bool activeInHierarchy { get { return selfActive && (tr.parent == null || tr.parent.gameObject.activeInHierarchy); } }
-		public bool CompareTag(string tag) { return this.tag == tag; }
 
 		public void SetActive(bool value)
 		{
@@ -178,30 +177,12 @@ namespace UnityEngine
 			return list;
 		}
 
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Deliver(methodName, value, options, 0); }
-		public void SendMessage(string methodName, SendMessageOptions options) { Deliver(methodName, null, options, 0); }
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Deliver(methodName, parameter, options, 1); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { Deliver(methodName, null, options, 1); }
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Deliver(methodName, value, options, -1); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { Deliver(methodName, null, options, -1); }
-
-		void Deliver(string method, object arg, SendMessageOptions options, int direction)
+		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			var targets = new List<GameObject>();
-			if (direction > 0)
-				foreach (Transform t in GetComponentsInChildren<Transform>())
-					targets.Add(t.gameObject);
-			else
-				for (Transform t = tr; t != null && (direction < 0 || t == tr); t = t.parent)
-					targets.Add(t.gameObject);
-			bool received = false;
-			foreach (GameObject go in targets)
-				if (go.activeInHierarchy)
-					foreach (Component c in go.components.ToArray())
-						if (c is MonoBehaviour mb && !mb.destroyed)
-							received |= EngineHost.Call(mb, method, arg);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + method + " has no receiver!");
+			if (activeInHierarchy)
+				foreach (Component c in components.ToArray())
+					if (c is MonoBehaviour mb && !mb.destroyed)
+						EngineHost.Call(mb, methodName, value);
 		}
 
 		public static GameObject Find(string name)

@@ -4,23 +4,21 @@ using System.Collections;
 
 namespace UnityEngine
 {
-	public class YieldInstruction { }
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
+	public sealed class WaitForEndOfFrame { }
 
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public sealed class Coroutine : YieldInstruction
+	public sealed class Coroutine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
 		internal string method;
 		internal bool done;
-		internal int kind, mark; // kind: 0 next frame, 1 seconds, 2 end of frame, 3 fixed step, 4 nested
+		internal int kind, mark; // kind: 0 next frame, 1 seconds, 2 end of frame, 4 nested
 		internal double until;
 		internal Coroutine waiter;
 
@@ -60,11 +58,6 @@ namespace UnityEngine
 				kind = 2;
 				mark += EngineHost.inEndOfFrame ? 1 : 0;
 			}
-			else if (y is WaitForFixedUpdate)
-			{
-				kind = 3;
-				mark = EngineHost.fixedSteps;
-			}
 			else if ((y as Coroutine ?? (y is IEnumerator e ? owner.StartCoroutine(e) : null)) is Coroutine c && !c.done)
 			{
 				kind = 4;
@@ -77,7 +70,6 @@ namespace UnityEngine
 	{
 		internal bool awoken, started, onEnabled, dying;
 
-		public bool useGUILayout { get; set; } = true;
 		internal bool Running { get { return !destroyed && enabled && go.activeInHierarchy; } }
 
 		internal void Refresh()
@@ -113,8 +105,6 @@ namespace UnityEngine
 				EngineHost.Call(this, "OnDestroy");
 		}
 
-		public static void print(object message) { Debug.Log(message); }
-
 		public Coroutine StartCoroutine(IEnumerator routine) { return Begin(routine, null); }
 
 		public Coroutine StartCoroutine(string methodName, object value = null)
@@ -136,7 +126,6 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(IEnumerator routine) { Stop(routine, null, null); }
-		public void StopCoroutine(Coroutine routine) { Stop(null, routine, null); }
 		public void StopCoroutine(string methodName) { Stop(null, null, methodName); }
 		public void StopAllCoroutines() { Stop(null, null, null); }
 
@@ -154,16 +143,12 @@ namespace UnityEngine
 			EngineHost.timers.Add(new EngineHost.Timer { owner = this, method = methodName, due = Time.Now + time, rate = repeatRate });
 		}
 
-		public void CancelInvoke() { CancelInvoke(null); }
-
 		public void CancelInvoke(string methodName)
 		{
 			foreach (EngineHost.Timer t in EngineHost.timers)
 				if (t.owner == this && (methodName == null || t.method == methodName))
 					t.dead = true;
 		}
-
-		public bool IsInvoking(string methodName) { return EngineHost.timers.Exists(t => t.owner == this && !t.dead && t.method == methodName); }
 	}
 
 	public class ScriptableObject : Object

@@ -106,12 +106,6 @@ namespace UnityEngine
 			return Prefs.ContainsKey(key);
 		}
 
-		public static void DeleteKey(string key)
-		{
-			if (Prefs.Remove(key))
-				Save();
-		}
-
 		public static void DeleteAll()
 		{
 			Prefs.Clear();

@@ -16,12 +16,7 @@ namespace UnityEngine
 		static readonly ConcurrentDictionary<Type, FieldInfo[]> serialized = new ConcurrentDictionary<Type, FieldInfo[]>();
 		static readonly ConcurrentDictionary<Type, FieldInfo[]> copied = new ConcurrentDictionary<Type, FieldInfo[]>();
 		static readonly ConcurrentDictionary<Type, bool> hasRefs = new ConcurrentDictionary<Type, bool>();
-		static readonly HashSet<string> unityValues = new HashSet<string> { "Vector2", "Vector3", "Vector4", "Quaternion", "Color", "Color32", "Rect", "Bounds", "AnimationCurve", "Keyframe", "Gradient", "GradientColorKey", "GradientAlphaKey", "LayerMask", "RectOffset", "GUIStyle" };
-
-		public static IEnumerable<FieldInfo> SerializedFields(Type t)
-		{
-			return Serialized(t);
-		}
+		static readonly HashSet<string> unityValues = new HashSet<string> { "Vector2", "Vector3", "Vector4", "Quaternion", "Color", "Rect", "Bounds", "AnimationCurve", "Keyframe", "Gradient", "GradientColorKey", "GradientAlphaKey", "LayerMask" };
 
 		static FieldInfo[] Serialized(Type t)
 		{

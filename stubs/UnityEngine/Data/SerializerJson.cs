@@ -112,9 +112,8 @@ namespace UnityEngine
 				}
 				foreach (var p in pending.Where(p => p.c.gameObject == go).ToArray())
 					foreach (RequireComponent r in p.c.GetType().GetCustomAttributes(typeof(RequireComponent), true))
-						foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-							if (t != null && go.GetComponent(t) == null)
-								InitDefaults(go.AddComponentNoAwake(t));
+						if (go.GetComponent(r.m_Type0) == null)
+							InitDefaults(go.AddComponentNoAwake(r.m_Type0));
 			}
 			if (e.TryGetProperty("children", out v))
 				foreach (var c in v.EnumerateArray())
@@ -196,8 +195,6 @@ namespace UnityEngine
 				return k == JsonValueKind.String ? Ref(v.GetString(), t, root) : Inline(v, t, root);
 			if (k == JsonValueKind.Array)
 				return Value(v, t, root);
-			if (k == JsonValueKind.Number && t.Name == "LayerMask")
-				return t.GetMethod("op_Implicit", new[] { typeof(int) }).Invoke(null, new object[] { v.GetInt32() });
 			if (k != JsonValueKind.Object)
 				throw new FormatException("Resources: " + v.GetRawText() + " is not a " + t.Name);
 			if (v.TryGetProperty("type", out var tn) && tn.ValueKind == JsonValueKind.String && !Serialized(t).Any(f => f.Name == "type"))

@@ -8,10 +8,7 @@ namespace UnityEngine
 	{
 		Default = 0,
 		Once = 1,
-		Clamp = 1,
-		Loop = 2,
-		PingPong = 4,
-		ClampForever = 8
+		Loop = 2
 	}
 
 	[Serializable]
@@ -31,9 +28,6 @@ namespace UnityEngine
 	{
 		List<Keyframe> m_Keys = new List<Keyframe>();
 
-		public WrapMode preWrapMode = WrapMode.ClampForever;
-		public WrapMode postWrapMode = WrapMode.ClampForever;
-
 		public AnimationCurve() { }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
@@ -48,24 +42,6 @@ namespace UnityEngine
 		}
 
 		public int length { get { return m_Keys.Count; } }
-		public Keyframe this[int index] { get { return m_Keys[index]; } }
-
-		public int AddKey(Keyframe key)
-		{
-			if (m_Keys.Exists(k => k.time == key.time)) return -1;
-			int i = 0;
-			while (i < m_Keys.Count && m_Keys[i].time < key.time) i++;
-			m_Keys.Insert(i, key);
-			return i;
-		}
-
-		public int MoveKey(int index, Keyframe key)
-		{
-			m_Keys.RemoveAt(index);
-			return AddKey(key);
-		}
-
-		public void RemoveKey(int index) { m_Keys.RemoveAt(index); }
 
 		public float Evaluate(float time)
 		{
@@ -73,9 +49,6 @@ namespace UnityEngine
 			if (n == 0) return 0f;
 			Keyframe first = m_Keys[0], last = m_Keys[n - 1];
 			if (n == 1) return first.value;
-			float span = last.time - first.time;
-			if (time < first.time) time = Wrap(time, first.time, span, preWrapMode);
-			else if (time > last.time) time = Wrap(time, first.time, span, postWrapMode);
 			if (time <= first.time) return first.value;
 			if (time >= last.time) return last.value;
 			int i = 1;
@@ -87,14 +60,6 @@ namespace UnityEngine
 			float s = (time - k0.time) / dt, s2 = s * s, s3 = s2 * s;
 			return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * k0.outTangent * dt
 				+ (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * k1.inTangent * dt;
-		}
-
-		static float Wrap(float time, float start, float span, WrapMode mode)
-		{
-			if (span <= 0f) return time;
-			if (mode == WrapMode.Loop) return start + Mathf.Repeat(time - start, span);
-			if (mode == WrapMode.PingPong) return start + Mathf.PingPong(time - start, span);
-			return time;
 		}
 	}
 }

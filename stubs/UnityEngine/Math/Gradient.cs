@@ -39,12 +39,6 @@ namespace UnityEngine
 			set { m_AlphaKeys = Sorted(value, k => k.time); }
 		}
 
-		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-		{
-			this.colorKeys = colorKeys;
-			this.alphaKeys = alphaKeys;
-		}
-
 		static T[] Sorted<T>(T[] keys, Func<T, float> time)
 		{
 			T[] a = (T[])(keys ?? new T[0]).Clone();

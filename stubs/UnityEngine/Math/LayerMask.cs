@@ -6,13 +6,6 @@ namespace UnityEngine
 	[Serializable]
 	public struct LayerMask
 	{
-		int m_Mask;
-
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
-
 		static readonly string[] builtIn = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
 
 		// Only Unity's built-in layers exist here; any other name is unknown (-1), as in a project without it.

@@ -7,7 +7,7 @@ namespace UnityEngine
 {
 	public enum QueueMode { CompleteOthers, PlayNow = 2 }
 
-	public enum AnimationBlendMode { Blend, Additive }
+	public enum AnimationBlendMode { Blend }
 
 	public class AnimationClip : Object
 	{
@@ -26,16 +26,14 @@ namespace UnityEngine
 		public AnimationBlendMode blendMode;
 		public WrapMode wrapMode;
 
-		internal AnimationState(Animation owner, AnimationClip clip, string name)
+		internal AnimationState(Animation owner, AnimationClip clip)
 		{
 			this.owner = owner;
 			this.clip = clip;
-			this.name = name;
 			wrapMode = clip.wrapMode;
 		}
 
 		public AnimationClip clip { get; }
-		public string name { get; set; }
 		public float length { get { return clip.length; } }
 		public float time { get { owner.Sync(); return t; } set { owner.Sync(); t = value; } }
 		public bool enabled { get { owner.Sync(); return on; } set { owner.Sync(); on = value; } }
@@ -59,7 +57,7 @@ namespace UnityEngine
 				{
 					states = new Dictionary<string, AnimationState>();
 					foreach (var c in (clips ?? new AnimationClip[0]).Append(clip))
-						if (c != null && !states.ContainsKey(c.name)) states[c.name] = new AnimationState(this, c, c.name);
+						if (c != null && !states.ContainsKey(c.name)) states[c.name] = new AnimationState(this, c);
 					last = Time.time;
 				}
 				return states;
@@ -121,17 +119,10 @@ namespace UnityEngine
 			get { AnimationState s; return States.TryGetValue(name, out s) ? s : null; }
 		}
 
-		public bool isPlaying { get { Sync(); return States.Values.Any(s => s.on); } }
-
 		public bool IsPlaying(string name)
 		{
 			var s = this[name];
 			return s != null && s.enabled;
-		}
-
-		public bool Play()
-		{
-			return clip != null && Play(clip.name);
 		}
 
 		public bool Play(string name)
@@ -155,27 +146,6 @@ namespace UnityEngine
 				Dequeue(0f);
 			}
 			return this[name];
-		}
-
-		public void Stop()
-		{
-			queue.Clear();
-			foreach (var s in States.Values)
-			{
-				s.on = false;
-				s.t = 0f;
-			}
-		}
-
-		public void AddClip(AnimationClip clip, string newName)
-		{
-			States[newName] = new AnimationState(this, clip, newName);
-		}
-
-		public AnimationClip GetClip(string name)
-		{
-			var s = this[name];
-			return s != null ? s.clip : null;
 		}
 
 		public IEnumerator GetEnumerator()

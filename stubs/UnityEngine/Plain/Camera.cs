@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, SolidColor, Depth, Nothing }
+	public enum CameraClearFlags { Skybox = 1, SolidColor, Depth }
 
 	public class Camera : Behaviour
 	{

@@ -1,7 +1,4 @@
 // Stand-in for Unity's UnityEngine.Mesh and MeshFilter (engine stand-in; see README).
-using System;
-using System.Linq;
-
 namespace UnityEngine
 {
 	public sealed class Mesh : Object
@@ -10,39 +7,24 @@ namespace UnityEngine
 		Vector2[] uvs = new Vector2[0], uvs2 = new Vector2[0];
 		Vector4[] tans = new Vector4[0];
 		Color[] cols = new Color[0];
-		int[][] subs = { new int[0] };
+		int[] tris = new int[0];
 
 		public Bounds bounds { get; set; }
-		public int vertexCount { get { return verts.Length; } }
 		public Vector3[] vertices { get { return Copy(verts); } set { verts = Copy(value); RecalculateBounds(); } }
 		public Vector3[] normals { get { return Copy(norms); } set { norms = Copy(value); } }
 		public Vector4[] tangents { get { return Copy(tans); } set { tans = Copy(value); } }
 		public Vector2[] uv { get { return Copy(uvs); } set { uvs = Copy(value); } }
 		public Vector2[] uv2 { get { return Copy(uvs2); } set { uvs2 = Copy(value); } }
 		public Color[] colors { get { return Copy(cols); } set { cols = Copy(value); } }
-		public int[] triangles { get { return subs.SelectMany(s => s).ToArray(); } set { subs = new[] { Copy(value) }; } }
-
-		public int subMeshCount
-		{
-			get { return subs.Length; }
-			set { Array.Resize(ref subs, Math.Max(1, value)); for (int i = 0; i < subs.Length; i++) subs[i] ??= new int[0]; }
-		}
+		public int[] triangles { get { return Copy(tris); } set { tris = Copy(value); } }
 
 		static T[] Copy<T>(T[] a) { return a == null ? new T[0] : (T[])a.Clone(); }
-
-		public int[] GetTriangles(int submesh) { return Copy(subs[submesh]); }
-
-		public void SetTriangles(int[] tris, int submesh)
-		{
-			if (submesh >= subs.Length) subMeshCount = submesh + 1;
-			subs[submesh] = Copy(tris);
-		}
 
 		public void Clear()
 		{
 			verts = new Vector3[0]; norms = new Vector3[0]; tans = new Vector4[0];
 			uvs = new Vector2[0]; uvs2 = new Vector2[0]; cols = new Color[0];
-			subs = new[] { new int[0] };
+			tris = new int[0];
 			bounds = new Bounds();
 		}
 
@@ -61,15 +43,13 @@ namespace UnityEngine
 		public void RecalculateNormals()
 		{
 			var n = new Vector3[verts.Length];
-			foreach (var s in subs)
+			var s = tris;
+			for (int i = 0; i + 2 < s.Length; i += 3)
 			{
-				for (int i = 0; i + 2 < s.Length; i += 3)
-				{
-					var face = Vector3.Cross(verts[s[i + 1]] - verts[s[i]], verts[s[i + 2]] - verts[s[i]]);
-					n[s[i]] += face;
-					n[s[i + 1]] += face;
-					n[s[i + 2]] += face;
-				}
+				var face = Vector3.Cross(verts[s[i + 1]] - verts[s[i]], verts[s[i + 2]] - verts[s[i]]);
+				n[s[i]] += face;
+				n[s[i + 1]] += face;
+				n[s[i + 2]] += face;
 			}
 			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
 			norms = n;

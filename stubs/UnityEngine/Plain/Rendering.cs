@@ -1,10 +1,9 @@
 // Stand-in for Unity's renderers, Material, Shader, Light, RenderSettings, QualitySettings and ParticleSystem (engine stand-in; see README).
-using System.Collections.Generic;
 using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+	public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine
@@ -17,8 +16,6 @@ namespace UnityEngine
 		public int sortingLayerID;
 		public int sortingOrder;
 		bool instanced;
-
-		public bool isVisible { get { return true; } }
 
 		public Material sharedMaterial
 		{
@@ -78,7 +75,6 @@ namespace UnityEngine
 	public class SkinnedMeshRenderer : Renderer
 	{
 		public Mesh sharedMesh;
-		public Transform[] bones = new Transform[0];
 
 		protected override Mesh BoundsMesh { get { return sharedMesh; } }
 	}
@@ -93,13 +89,11 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		public Shader shader;
 		public Color color = Color.white;
 		public Texture mainTexture;
 		public Vector2 mainTextureOffset;
 		public Vector2 mainTextureScale = Vector2.one;
 		public int renderQueue = 2000;
-		Dictionary<string, object> props = new Dictionary<string, object>();
 
 		public Material()
 		{
@@ -107,7 +101,6 @@ namespace UnityEngine
 
 		public Material(Shader shader)
 		{
-			this.shader = shader;
 		}
 
 		public Material(Material source)
@@ -118,38 +111,17 @@ namespace UnityEngine
 
 		public void CopyPropertiesFromMaterial(Material m)
 		{
-			shader = m.shader;
 			color = m.color;
 			mainTexture = m.mainTexture;
 			mainTextureOffset = m.mainTextureOffset;
 			mainTextureScale = m.mainTextureScale;
 			renderQueue = m.renderQueue;
-			props = new Dictionary<string, object>(m.props ?? new Dictionary<string, object>());
 		}
 
-		T Get<T>(string n)
-		{
-			object v;
-			return props != null && props.TryGetValue(n, out v) && v is T t ? t : default(T);
-		}
-
-		void Set(string n, object v)
-		{
-			(props ??= new Dictionary<string, object>())[n] = v;
-		}
-
-		public bool HasProperty(string n) { return n == "_Color" || n == "_MainTex" || props != null && props.ContainsKey(n); }
-		public Color GetColor(string n) { return n == "_Color" ? color : Get<Color>(n); }
-		public void SetColor(string n, Color c) { if (n == "_Color") color = c; else Set(n, c); }
-		public Texture GetTexture(string n) { return n == "_MainTex" ? mainTexture : Get<Texture>(n); }
-		public void SetTexture(string n, Texture t) { if (n == "_MainTex") mainTexture = t; else Set(n, t); }
-		public float GetFloat(string n) { return Get<float>(n); }
-		public void SetFloat(string n, float f) { Set(n, f); }
-		public Vector4 GetVector(string n) { return Get<Vector4>(n); }
-		public void SetVector(string n, Vector4 v) { Set(n, v); }
+		public void SetTexture(string n, Texture t) { if (n == "_MainTex") mainTexture = t; }
 	}
 
-	public enum LightType { Spot, Directional, Point, Area }
+	public enum LightType { Directional = 1, Point }
 
 	public class Light : Behaviour
 	{
@@ -159,18 +131,10 @@ namespace UnityEngine
 		public int cullingMask = -1;
 	}
 
-	public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
-
 	public static class RenderSettings
 	{
 		public static Material skybox;
 		public static Color ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
-		public static bool fog;
-		public static Color fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
-		public static FogMode fogMode = FogMode.ExponentialSquared;
-		public static float fogDensity = 0.01f;
-		public static float fogStartDistance;
-		public static float fogEndDistance = 300f;
 	}
 
 	public static class QualitySettings

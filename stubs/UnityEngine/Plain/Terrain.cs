@@ -7,7 +7,6 @@ namespace UnityEngine
 	{
 		public Texture2D texture;
 		public Vector2 tileSize = new Vector2(15f, 15f);
-		public Vector2 tileOffset;
 	}
 
 	public sealed class TerrainData : Object
@@ -51,7 +50,7 @@ namespace UnityEngine
 		{
 			var go = new GameObject("Terrain");
 			go.AddComponent<Terrain>().terrainData = assignTerrain;
-			go.AddComponent<TerrainCollider>().terrainData = assignTerrain;
+			go.AddComponent<TerrainCollider>();
 			return go;
 		}
 
@@ -72,8 +71,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class TerrainCollider : Collider
+	public class TerrainCollider : Behaviour
 	{
-		public TerrainData terrainData;
 	}
 }

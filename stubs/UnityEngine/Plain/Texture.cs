@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444, RGB24, RGBA32, ARGB32, RGB565 = 7 }
+	public enum TextureFormat { RGB24 = 3, RGBA32, ARGB32 }
 
 	public enum FilterMode { Point, Bilinear, Trilinear }
 
@@ -20,7 +20,6 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
-		public TextureFormat format = TextureFormat.RGBA32;
 		Color[] pixels;
 		int pw, ph;
 
@@ -36,7 +35,6 @@ namespace UnityEngine
 		{
 			this.width = width;
 			this.height = height;
-			this.format = format;
 		}
 
 		Color[] Pixels
@@ -109,12 +107,11 @@ namespace UnityEngine
 	public class RenderTexture : Texture
 	{
 		public static RenderTexture active;
-		public int depth;
 		public bool isPowerOfTwo;
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0)
 		{
-			return new RenderTexture { width = width, height = height, depth = depthBuffer };
+			return new RenderTexture { width = width, height = height };
 		}
 
 		public static void ReleaseTemporary(RenderTexture t)
@@ -129,12 +126,10 @@ namespace UnityEngine
 	public class Sprite : Object
 	{
 		public Texture2D texture;
-		public Rect rect;
-		public Vector2 pivot;
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{
-			return new Sprite { texture = texture, rect = rect, pivot = pivot };
+			return new Sprite { texture = texture };
 		}
 	}
 }
