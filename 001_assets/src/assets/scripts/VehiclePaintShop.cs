@@ -1,4 +1,5 @@
 using System.Linq;
+using BrameRel;
 using UnityEngine;
 
 // Re-colours a factory-built kart with the paint shop's textures and materials.
@@ -212,24 +213,6 @@ public static class VehiclePaintShop
 
 	private static Renderer[] GetRenderersUnder(Transform root, params string[] names)
 	{
-		return names.Select(n => FindDeep(root, n)).Where(t => t != null).SelectMany(t => t.GetComponentsInChildren<Renderer>(true)).ToArray();
-	}
-
-	private static Transform FindDeep(Transform t, string name)
-	{
-		if (t.name == name)
-		{
-			return t;
-		}
-
-		foreach (Transform child in t)
-		{
-			Transform found = FindDeep(child, name);
-			if (found != null)
-			{
-				return found;
-			}
-		}
-		return null;
+		return names.Select(n => root.FindFirstChild(n)).Where(t => t != null).SelectMany(t => t.GetComponentsInChildren<Renderer>(true)).ToArray();
 	}
 }
