@@ -152,7 +152,8 @@ namespace Host
 			return float.Parse(text, CultureInfo.InvariantCulture);
 		}
 
-		// the loaded scene and every active widget: path, label text, sprite, and whether a button is enabled
+		// the loaded scene and every active widget: path, label text, sprite, and whether a button is enabled;
+		// and every animated model (drivers, karts): path, position and the clips playing
 		public static string Screen()
 		{
 			StringBuilder text = new StringBuilder("scene " + Application.loadedLevelName + "\n");
@@ -160,6 +161,12 @@ namespace Host
 			{
 				foreach (Transform t in root.GetComponentsInChildren<Transform>())
 				{
+					Animation model = t.GetComponent<Animation>();
+					if (model != null && model.enabled)
+					{
+						string[] playing = model.Cast<AnimationState>().Where(s => s.enabled).Select(s => s.clip.name).ToArray();
+						text.Append("  " + Path(t) + " at " + t.position + (playing.Length > 0 ? " playing " + string.Join(", ", playing) : "") + "\n");
+					}
 					UIWidget widget = t.GetComponents<UIWidget>().FirstOrDefault(w => w.enabled);
 					UIButton button = t.GetComponents<UIButton>().FirstOrDefault(b => b.enabled);
 					if (widget == null && button == null)
