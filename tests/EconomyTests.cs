@@ -203,9 +203,7 @@ public class EconomyTests
 		Assert.Equal("DRIVER HAS MAX LIVES!", popup.headingLabel.text);
 		Tap("UI Root/Popups/LivesPopup/CloseBtn");
 
-		// Next stays disabled after the popup (as in the first commit): back to the map and the round again
-		Tap("UI Root/Common/BackAndLives/BackBtn");
-		Tap(Node(2), 2f);
+		// with lives again, Next on the same popup starts the race
 		Tap("UI Root/Common/NextBtnContainer/NextBtn", 0.1f);
 		Assert.Equal(98, lives.numLives);
 		Assert.Equal(98, Restart().Driver.Lives.numLives);
@@ -272,6 +270,10 @@ public class EconomyTests
 		Tap(Iap + "[6]/Btn/InfoBtn");
 		Tap("UI Root/Popups/CoinDoublerPopup/Popup/BuyBtn");
 		Assert.False(s.coinDoubler);
+		// closed and at once opened again, it stays open
+		Tap("UI Root/Popups/CoinDoublerPopup/Popup/CloseBtn", 0.1f);
+		Tap(Iap + "[6]/Btn/InfoBtn");
+		Assert.True(UImanager.Instance.popups.coinDoubler.gameObject.activeSelf);
 
 		try
 		{
@@ -317,9 +319,9 @@ public class EconomyTests
 		PlayerSettings s = Start(0, 0, 2);
 		PlayerPrefs.SetString("LastAdViewTimeTicksUTC", (DateTime.UtcNow.Ticks - TimeSpan.TicksPerDay).ToString());
 		OpenPreRace(2);
-		Assert.Equal("+250 COINS", UImanager.Instance.modeMenu.preRace.AdRewardController.offerText.text);
+		Assert.Equal("+1 GEM", UImanager.Instance.modeMenu.preRace.AdRewardController.offerText.text);
 		Tap(PreRace + "AdReward/OfferButton", 3f);
-		Assert.Equal(250, (int)s.coins);
+		Assert.Equal(1, (int)s.gems);
 		Assert.False(EngineHost.Find(PreRace + "AdReward/OfferButton").activeSelf);
 		Tap("UI Root/Common/BackAndLives/BackBtn");
 		Tap(Node(2), 2f);
@@ -332,7 +334,7 @@ public class EconomyTests
 		Assert.False(EngineHost.Find("UI Root/Popups/LivesPopup/AdReward/LargeBtn").activeSelf);
 
 		s = Restart();
-		Assert.Equal(250, (int)s.coins);
+		Assert.Equal(1, (int)s.gems);
 		Assert.Equal(lives + 1, s.Driver.Lives.numLives);
 	}
 }

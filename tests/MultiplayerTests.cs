@@ -63,7 +63,12 @@ public class MultiplayerTests
 		EnterLobby();
 		UIMultiplayerLobbyDriver driver = Object.FindObjectOfType<UIMultiplayerLobbyScene>().GetDriver(0);
 		Tap(Lobby + "EmoteMenu/ShowBtn");
+		System.IO.TextWriter stdout = System.Console.Out;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetOut(log);
 		Tap(Lobby + "EmoteMenu/CheerBtn");
+		System.Console.SetOut(stdout);
+		Assert.Single(log.ToString().Split('\n'), l => l.StartsWith("Local emote:"));
 		EngineHost.Run(0.5f);
 		Assert.True(driver.driver.IsPlaying("cheer"));
 		Assert.Contains(Text(Lobby + "SpeechBubbles/Bubble1/Label"), new[] { "WOOHOO!", "LET'S RACE!" });

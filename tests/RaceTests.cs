@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -112,12 +113,12 @@ public class RaceTests
 		Assert.Equal("Menus", Application.loadedLevelName);
 		Assert.Equal(RoundDatabase.Round.State.unlocked, settings.roundData[1].state);
 
-		// a new start on the same save: stars and the race's coins kept (the gift waits for the game's next Save),
-		// and the map shows round 2 open
+		// a new start on the same save: stars, the race's coins and the gift kept, and the map shows round 2 open
 		BootTests.Boot(dir);
 		settings = GameManager.Instance.playerSettings;
 		Assert.Equal(stars, settings.roundData[0].stars);
-		Assert.Equal(coins, (int)settings.coins);
+		Assert.Equal(coins + gift.amount, (int)settings.coins);
+		Assert.True(RoundDatabase.Instance.AllRounds[0].avatarInfoPostRace.shown);
 		UImanager.Instance.startMenu.OnPlayBtn();
 		EngineHost.Run(2f);
 		UImanager.Instance.modeMenu.singleplayerMenu.OnSinglePlayerBtnTap();
@@ -153,6 +154,28 @@ public class RaceTests
 		Assert.True(results.skipStageBtn.activeInHierarchy);
 		Assert.Equal(0, settings.roundData[3].stars);
 		Assert.Equal(0, (int)settings.coins);
+	}
+
+	[Fact]
+	public void PausedDuringTheCountdownAndResumed_TheLabelsCountDownInOrder()
+	{
+		BootPastTutorial();
+		StartRoundFromMap(0);
+		UILabel label = UImanager.Instance.racingHUD.readyGo.mainLabel;
+		for (int i = 0; i < 1200 && label.text != "3"; i++)
+			EngineHost.Step();
+		Host.Program.Run("key", "Escape");
+		Assert.Equal("PausedStartingGrid", RaceManager.Instance.currentState);
+		EngineHost.Run(1f);
+		Host.Program.Run("tap", HUD + "PauseMenu/ResumeButton");
+		var labels = new List<string> { label.text };
+		for (int i = 0; i < 300; i++)
+		{
+			EngineHost.Step();
+			if (label.text != labels.Last())
+				labels.Add(label.text);
+		}
+		Assert.Equal(new[] { "", "3", "2", "GO!" }, labels);
 	}
 
 	static int Stars(RoundDatabase.Round round, int position = 0, float time = 0f, int coins = 0)
@@ -321,6 +344,29 @@ public class RaceTests
 			Assert.InRange(Vector3.Dot(slick.transform.position - kart.position, kart.forward), -3f, 0f);
 		}
 		Assert.Equal(new[] { "MechanicalFailure", "OilSlick" }, met.OrderBy(m => m));
+	}
+
+	[Fact]
+	public void TheOilSlickActsOnAKartThatDrivesOverIt_NotOnTheKartThatDropsIt()
+	{
+		BootPastTutorial();
+		StartRoundFromMap(0);
+		Racer player = WaitForGo();
+		PowerupManager.Instance.OnVehicleCollectedPowerup(player.Vehicle, "OilSlick");
+		UImanager.Instance.racingHUD.OnLocalPlayerPickupPowerUp();
+		UseItem(player);
+		EngineHost.Run(1f);
+		Assert.Equal("", Effects(player));
+
+		// the slick on the road just ahead of an AI kart: it drives over it and fails for the effect time
+		Racer ai = RaceManager.Instance.Racers.First(r => r != player);
+		Object.FindObjectOfType<TriggerPad>().transform.position = ai.Vehicle.transform.position + ai.Vehicle.transform.forward * 3f;
+		EngineHost.Run(1f);
+		Assert.Equal("Effect_MechanicalFailure", Effects(ai));
+		PowerupBase failure;
+		PowerupManager.Instance.TryGetPowerupFromType("MechanicalFailure", out failure);
+		EngineHost.Run(((MechanicalFailure)failure).effectTime);
+		Assert.Equal("", Effects(ai) + Effects(player));
 	}
 
 	// round 4's clock runs out with the brake held: the round is failed

@@ -179,7 +179,10 @@ public class UIRewardView : MonoBehaviour {
 				break;
 		}
 		
-		SetTimeAtLastAdViewToNow();
+		if (currentReward.type == Reward.Type.WatchVideoAd)
+		{
+			SetTimeAtLastAdViewToNow();				
+		}
 				
 		GameManager.Instance.playerSettings.SaveToFile();
 		HideAll();

@@ -189,10 +189,10 @@ public class UIModeMenu : UImenu {
 	}
 	
 	private void StartRace(){
-		UI.common.nextButton.isEnabled = false;
 		var playerDriver = game.playerSettings.Driver;
 	
 		if( playerDriver.UseLife() == true) {
+			UI.common.nextButton.isEnabled = false;
 			UI.RaceLoadingScreen.Open(false, null);
 		} else {
 			UI.popups.LivesPopup.Open(playerDriver);

@@ -21,6 +21,11 @@ public class TriggerPad : TrackItem
 		{
 			lastContact -= RaceManager.DeltaTime;
 		}
+		foreach (VehicleBase vehicle in PowerupManager.Instance.GetAllVehicles(null))
+		{
+			if (Vector3.Distance(vehicle.transform.position, transform.position) < collisionRadius)
+				OnCollideWithVehicle(vehicle);
+		}
 	}
 
 	public override bool OnCollideWithVehicle(ITrackCollidable vehicle)

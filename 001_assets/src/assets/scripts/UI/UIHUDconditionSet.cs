@@ -20,6 +20,8 @@ public class UIHUDreadyGo : MonoBehaviour
 	{
 		Clear();
 		gameObject.SetActive(true);
+		this.autoCountdown = autoCountdown;
+		StopCoroutine("Countdown");
 		
 		if (autoCountdown)
 			StartCoroutine("Countdown");

@@ -134,6 +134,7 @@ public class UIavatarController : MonoBehaviour {
 			UImanager.Instance.buyCurrencyMenu.GiftCoins(activePopup.amount, coinButtonPos);
 			break;
 		}
+		GameManager.Instance.playerSettings.Save();
 
 		if (Callback != null) {
 			Callback(callback);

@@ -6,8 +6,8 @@ public class UIcoinDoublerPopup : MonoBehaviour {
 	public UILabel buttonLabel;
 
 	public void Open() {
-		Go.killAllTweensWithTarget(popup.gameObject);
-		Go.killAllTweensWithTarget(background.gameObject);
+		Go.killAllTweensWithTarget(popup);
+		Go.killAllTweensWithTarget(background);
 		background.alpha = 0;
 		popup.localPosition = Vector3.down * 1500;
 		this.gameObject.SetActive(true);
@@ -23,8 +23,8 @@ public class UIcoinDoublerPopup : MonoBehaviour {
 	}
 
 	public void Close() {
-		Go.killAllTweensWithTarget(popup.gameObject);
-		Go.killAllTweensWithTarget(background.gameObject);
+		Go.killAllTweensWithTarget(popup);
+		Go.killAllTweensWithTarget(background);
 		this.gameObject.SetActive(true);
 
 		Go.to(background, 0.4f, new GoTweenConfig()

@@ -17,7 +17,6 @@ public class UIEmoteButton : MonoBehaviour
 		// setup the button click event handler
 		UIButton button = this.GetComponent<UIButton>();
 		button.onClick.Clear();
-		button.onClick.Add(new EventDelegate(new EventDelegate.Callback(OnClick)));
 	}
 
 	// public callback for the UI button click
