@@ -3,5 +3,5 @@ using System;
 [Serializable]
 public class AchievementData
 {
-	public int completedSteps { get; set; }
+	public int completedSteps;
 }

@@ -153,16 +153,6 @@ namespace UnityEngine
 
 	public class ScriptableObject : Object
 	{
-		public static ScriptableObject CreateInstance(Type type)
-		{
-			var so = (ScriptableObject)Activator.CreateInstance(type, true);
-			Serializer.InitDefaults(so);
-			so.Created();
-			return so;
-		}
-
-		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-
 		internal void Created()
 		{
 			EngineHost.Call(this, "Awake");

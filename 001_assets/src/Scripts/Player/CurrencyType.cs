@@ -1,5 +1,5 @@
 public enum CurrencyType
 {
-	coins,
-	gems
+    coins,
+    gems
 }

@@ -13,13 +13,13 @@ public static class Extensions
 		return description != null ? description.Description : value.ToString();
 	}
 
-	public static T Next<T>(this T value) where T : struct, Enum
+	public static T Next<T>(this T value) where T : struct, IConvertible
 	{
 		T[] values = (T[])Enum.GetValues(typeof(T));
 		return values[(Array.IndexOf(values, value) + 1) % values.Length];
 	}
 
-	public static T Previous<T>(this T value) where T : struct, Enum
+	public static T Previous<T>(this T value) where T : struct, IConvertible
 	{
 		T[] values = (T[])Enum.GetValues(typeof(T));
 		return values[(Array.IndexOf(values, value) + values.Length - 1) % values.Length];

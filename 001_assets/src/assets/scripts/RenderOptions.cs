@@ -1,7 +1,7 @@
 using System.Linq;
 using UnityEngine;
 
-// A round's lighting: the scene's directional light and the ambient colour.
+// A round's lighting: the scene's directional light.
 [System.Serializable]
 public class RenderOptions
 {
@@ -9,7 +9,6 @@ public class RenderOptions
 
 	public float lightIntensity = 1f;
 	public Color lightColor = Color.white;
-	public Color ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
 
 	public Light SceneLight { get; private set; }
 
@@ -45,6 +44,5 @@ public class RenderOptions
 
 		SceneLight.intensity = lightIntensity;
 		SceneLight.color = lightColor;
-		RenderSettings.ambientLight = ambientLight;
 	}
 }

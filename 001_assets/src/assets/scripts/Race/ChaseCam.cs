@@ -35,7 +35,8 @@ public class ChaseCam : MonoBehaviour
 	// A target that is a destroyed Unity object no longer exists
 	internal static bool Exists(ICameraTarget t)
 	{
-		return t is Object o ? (bool)o : t != null;
+		Object o = t as Object;
+		return (object)o != null ? (bool)o : t != null;
 	}
 
 	void Update()
