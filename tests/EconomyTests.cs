@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Store;
 using UnityEngine;
 using Xunit;
@@ -105,11 +106,12 @@ public class EconomyTests
 		Assert.Equal("helmet02", s.Driver.SelectedHelmet.saveKey);
 	}
 
-	// one finger circling the preview kart on screen (TouchKit reads Input.touches; the host's drag sends only OnDrag)
-	static void Finger(TouchPhase phase, float x, float y)
+	// a finger pressed on a view and swiped 200 pixels to the right, as the host's drag moves one
+	static void Swipe(string view)
 	{
-		Input.SetTouches(new[] { new Touch { fingerId = 0, phase = phase, position = new Vector2(x, y) } });
-		EngineHost.Step();
+		Host.Program.Run("press", view);
+		Host.Program.Run("drag", view + " 200 0");
+		Host.Program.Run("release", view);
 	}
 
 	[Fact]
@@ -119,16 +121,50 @@ public class EconomyTests
 		Tap("UI Root/StartMenu/ShopButton", 2f);
 		ShopPreview preview = UnityEngine.Object.FindObjectOfType<ShopPreview>();
 		float x = preview.shopCam.GetComponent<Camera>().WorldToScreenPoint(preview.kartContainer.position).x;
-		Finger(TouchPhase.Began, x + 100f, 0f);
-		Finger(TouchPhase.Moved, x + 100f, 100f);
-		Finger(TouchPhase.Ended, x + 100f, 100f);
-		Assert.Equal(45f, preview.kartContainer.localEulerAngles.y, 1);
+		Swipe("UI Root/Shop");
+		// the kart turns by the angle the finger sweeps round its point on screen
+		Vector2 to = UICamera.currentTouch.pos - new Vector2(x, 0f), from = to - new Vector2(200f, 0f);
+		float swept = (Mathf.Atan2(to.y, to.x) - Mathf.Atan2(from.y, from.x)) * Mathf.Rad2Deg;
+		Assert.InRange(swept, -90f, -10f);
+		Assert.Equal(360f + swept, preview.kartContainer.localEulerAngles.y, 1);
 
 		Tap("UI Root/Common/BackAndLives/BackBtn");
-		Finger(TouchPhase.Began, x + 100f, 100f);
-		Finger(TouchPhase.Moved, x, 100f);
-		Finger(TouchPhase.Ended, x, 100f);
+		Swipe("UI Root/StartMenu");
 		Assert.Equal(0f, preview.kartContainer.localEulerAngles.y, 1);
+	}
+
+	// the paint shop's texture on each named part of a model the game built
+	static string[] Textures(Transform model, params string[] parts)
+	{
+		Renderer[] renderers = model.GetComponentsInChildren<Renderer>();
+		return parts.Select(p => renderers.First(r => r.name == p).sharedMaterial.mainTexture.name).ToArray();
+	}
+
+	[Fact]
+	public void TheShopBuildsTheKartAndDriverFromTheirData_AnotherKartBuildsItsOwn()
+	{
+		PlayerSettings s = Start(0, 0, 1);
+		Tap("UI Root/StartMenu/ShopButton", 2f);
+		Tap(Shop + "ModeSelector/KartsBtn", 2f);
+		ShopPreview preview = UnityEngine.Object.FindObjectOfType<ShopPreview>();
+		// vintage01: the vintage chassis, tyres and engine of its upgrades (texture 1), paint01 (paint shop chassis 0), no decals
+		Transform kart = preview.kartContainer.GetChild(preview.kartContainer.childCount - 1);
+		Assert.Equal("Kart_vintage_chassis01", kart.name);
+		Assert.Equal(new[] { "chassis00", "tires01", "tires01", "engine01" }, Textures(kart, "body", "wheelFL", "wheelRR", "engine"));
+		Assert.False(kart.Find("chassis/bodykit").GetComponent<Renderer>().enabled);
+		// the driver in the suit and helmet selected for him
+		Transform driver = preview.driverContainer.GetChild(preview.driverContainer.childCount - 1);
+		Assert.Equal("Driver_" + s.Driver.driverName, driver.name);
+		Assert.Equal(new[] { s.Driver.SelectedRacingSuit.textureName, s.Driver.SelectedHelmet.textureName }, Textures(driver, "body", "Head01"));
+
+		// vintage02: paint02 (chassis 1) and decals01 (bodykit 1); the sprint class: its own chassis
+		Tap(Shop + "SelectionPanel/NextItemBtn");
+		kart = preview.kartContainer.GetChild(preview.kartContainer.childCount - 1);
+		Assert.Equal(new[] { "chassis01", "bodykit01" }, Textures(kart, "body", "bodykit"));
+		Assert.True(kart.Find("chassis/bodykit").GetComponent<Renderer>().enabled);
+		Tap(Shop + "TopPanel/NextClassBtn");
+		kart = preview.kartContainer.GetChild(preview.kartContainer.childCount - 1);
+		Assert.Equal("Kart_sprint_chassis01", kart.name);
 	}
 
 	[Fact]

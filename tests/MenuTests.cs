@@ -52,6 +52,7 @@ public class MenuTests
 		Tap("UI Root/SettingsMenu/MusicBtn", 0);
 		Tap("UI Root/SettingsMenu/GameCenterBtn", 0);
 		Tap("UI Root/SettingsMenu/RestorePurchasesBtn", 0);
+		Assert.False(GameManager.Instance.playerSettings.coinDoubler);   // the store restores nothing
 		for (int i = 0; i < 60; i++)
 		{
 			Tap("UI Root/SettingsMenu/SteeringSensitivity/PlusBtn", 0);

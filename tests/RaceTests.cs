@@ -127,36 +127,6 @@ public class RaceTests
 	}
 
 	[Fact]
-	public void BeatTheClockRoundEndsWhenItsClockRunsOut()
-	{
-		BootPastTutorial();
-		PlayerSettings settings = GameManager.Instance.playerSettings;
-		// the settings' cheat opens the map's rounds
-		UImanager.Instance.settingsMenu.OnCheatBtn_unlockAllRounds();
-		StartRoundFromMap(3);
-		RoundDatabase.Round round = settings.currentRound;
-		Assert.Equal(RoundDatabase.Round.Mode.BeatTheClock, round.mode);
-
-		// the brake held from the start: no lap is finished, the clock alone ends the race
-		Racer player = WaitForGo();
-		UImanager.Instance.racingHUD.OnBrakePedalPress();
-		EngineHost.Run(round.countDownTime - 1f);
-		Assert.Equal(Racer.RaceState.Racing, player.State);
-		EngineHost.Run(2f);
-		Assert.Equal(Racer.RaceState.Finished, player.State);
-		Assert.True(player.CurrentLap <= round.numberOfLaps);
-		Assert.Equal(0f, RaceManager.Instance.GetCountdownTimeRemaining(player));
-
-		EngineHost.Run(4f);
-		UIsingleplayerRaceResults results = UImanager.Instance.singleplayerRaceResults;
-		Assert.Equal("OUT OF TIME!", results.resultsLabel.text);
-		Assert.Equal("ROUND 4 FAILED!", results.headingLabel.text);
-		Assert.True(results.skipStageBtn.activeInHierarchy);
-		Assert.Equal(0, settings.roundData[3].stars);
-		Assert.Equal(0, (int)settings.coins);
-	}
-
-	[Fact]
 	public void PausedDuringTheCountdownAndResumed_TheLabelsCountDownInOrder()
 	{
 		BootPastTutorial();
@@ -288,6 +258,8 @@ public class RaceTests
 	public void PowerupPickupsGiveTheirItem_TheActionButtonUsesItOnItsTargetsForItsEffectTime()
 	{
 		BootPastTutorial();
+		// the karts' chances (the game seeds them from the clock at boot) the same every run
+		UnityEngine.Random.InitState(1);
 		UImanager.Instance.settingsMenu.OnCheatBtn_unlockAllRounds();
 		StartRoundFromMap(4);
 		Racer player = WaitForGo();
@@ -385,9 +357,30 @@ public class RaceTests
 	{
 		BootPastTutorial();
 		PlayerSettings settings = GameManager.Instance.playerSettings;
+		// the settings' cheat opens the map's rounds
 		UImanager.Instance.settingsMenu.OnCheatBtn_unlockAllRounds();
 		StartRoundFromMap(3);
-		FailTheClockRound();
+		RoundDatabase.Round round = settings.currentRound;
+		Assert.Equal(RoundDatabase.Round.Mode.BeatTheClock, round.mode);
+
+		// the brake held from the start: no lap is finished, the clock alone ends the race
+		Racer player = WaitForGo();
+		UImanager.Instance.racingHUD.OnBrakePedalPress();
+		EngineHost.Run(round.countDownTime - 1f);
+		Assert.Equal(Racer.RaceState.Racing, player.State);
+		EngineHost.Run(2f);
+		Assert.Equal(Racer.RaceState.Finished, player.State);
+		Assert.True(player.CurrentLap <= round.numberOfLaps);
+		Assert.Equal(0f, RaceManager.Instance.GetCountdownTimeRemaining(player));
+		EngineHost.Run(4f);
+		UImanager.Instance.racingHUD.OnBrakePedalRelease();
+		UIsingleplayerRaceResults results = UImanager.Instance.singleplayerRaceResults;
+		Assert.Equal("OUT OF TIME!", results.resultsLabel.text);
+		Assert.Equal("ROUND 4 FAILED!", results.headingLabel.text);
+		Assert.True(results.skipStageBtn.activeInHierarchy);
+		Assert.Equal(0, settings.roundData[3].stars);
+		Assert.Equal(0, (int)settings.coins);
+
 		DriverLives lives = settings.Driver.Lives;
 		lives.numLives = 0;
 		Host.Program.Run("tap", "UI Root/SingleplayerResults/RetryButton");
