@@ -341,12 +341,19 @@ public class RaceTests
 		Assert.Equal("", Effects(ai) + Effects(player));
 	}
 
-	// round 4's clock runs out with the brake held: the round is failed
+	// round 4's clock runs out with the brake held: no lap is finished, the clock alone ends the race and fails the round
 	static void FailTheClockRound()
 	{
-		WaitForGo();
+		Racer player = WaitForGo();
+		RoundDatabase.Round round = RaceManager.Instance.currentRoundInfo;
 		UImanager.Instance.racingHUD.OnBrakePedalPress();
-		EngineHost.Run(RaceManager.Instance.currentRoundInfo.countDownTime + 5f);
+		EngineHost.Run(round.countDownTime - 1f);
+		Assert.Equal(Racer.RaceState.Racing, player.State);
+		EngineHost.Run(2f);
+		Assert.Equal(Racer.RaceState.Finished, player.State);
+		Assert.True(player.CurrentLap <= round.numberOfLaps);
+		Assert.Equal(0f, RaceManager.Instance.GetCountdownTimeRemaining(player));
+		EngineHost.Run(4f);
 		UImanager.Instance.racingHUD.OnBrakePedalRelease();
 		Assert.True(UImanager.Instance.singleplayerRaceResults.gameObject.activeInHierarchy);
 		Assert.True(UImanager.Instance.singleplayerRaceResults.skipStageBtn.activeInHierarchy);
@@ -360,24 +367,11 @@ public class RaceTests
 		// the settings' cheat opens the map's rounds
 		UImanager.Instance.settingsMenu.OnCheatBtn_unlockAllRounds();
 		StartRoundFromMap(3);
-		RoundDatabase.Round round = settings.currentRound;
-		Assert.Equal(RoundDatabase.Round.Mode.BeatTheClock, round.mode);
-
-		// the brake held from the start: no lap is finished, the clock alone ends the race
-		Racer player = WaitForGo();
-		UImanager.Instance.racingHUD.OnBrakePedalPress();
-		EngineHost.Run(round.countDownTime - 1f);
-		Assert.Equal(Racer.RaceState.Racing, player.State);
-		EngineHost.Run(2f);
-		Assert.Equal(Racer.RaceState.Finished, player.State);
-		Assert.True(player.CurrentLap <= round.numberOfLaps);
-		Assert.Equal(0f, RaceManager.Instance.GetCountdownTimeRemaining(player));
-		EngineHost.Run(4f);
-		UImanager.Instance.racingHUD.OnBrakePedalRelease();
+		Assert.Equal(RoundDatabase.Round.Mode.BeatTheClock, settings.currentRound.mode);
+		FailTheClockRound();
 		UIsingleplayerRaceResults results = UImanager.Instance.singleplayerRaceResults;
 		Assert.Equal("OUT OF TIME!", results.resultsLabel.text);
 		Assert.Equal("ROUND 4 FAILED!", results.headingLabel.text);
-		Assert.True(results.skipStageBtn.activeInHierarchy);
 		Assert.Equal(0, settings.roundData[3].stars);
 		Assert.Equal(0, (int)settings.coins);
 
