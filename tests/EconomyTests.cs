@@ -98,6 +98,10 @@ public class EconomyTests
 		Assert.Equal(700, (int)s.coins);
 		Assert.True(helmet.Purchased);
 		Assert.Equal(helmet, s.Driver.SelectedHelmet);
+		// the copy the shop previews is the same driver in the same helmet
+		DriverData copy = s.Driver.Clone();
+		Assert.Equal(s.Driver, copy);
+		Assert.Equal(helmet, copy.SelectedHelmet);
 
 		s = Restart();
 		Assert.Equal(700, (int)s.coins);

@@ -55,7 +55,13 @@ public class CosmeticData : ShopItem
             paintShopTextureIndex = paintShopTextureIndex,
 			textureName = textureName,
             iconSprite = iconSprite,
-			prefabName = prefabName
+			prefabName = prefabName,
+			name = name,
+			saveKey = saveKey,
+			displayName = displayName,
+			currency = currency,
+			cost = cost,
+			roundRequired = roundRequired
         };
 	}
 
@@ -105,7 +111,7 @@ public class CosmeticData : ShopItem
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return saveKey != null ? saveKey.GetHashCode() : 0;
     }
 
     public static bool operator ==(CosmeticData a, CosmeticData b)

@@ -183,12 +183,21 @@ public class DriverData : ShopItem
         var newDriver = new DriverData()
         {
             driverType = driverType,
+            catagory = catagory,
             nationality = nationality,
             raceNumber = raceNumber,
             driverName = driverName,
             helmetName = helmetName,
             racingSuitName = racingSuitName,
-            maxRegenLives = maxRegenLives
+            maxRegenLives = maxRegenLives,
+            aiChassisColorName = aiChassisColorName,
+            aiKartDecalsName = aiKartDecalsName,
+            name = name,
+            saveKey = saveKey,
+            displayName = displayName,
+            currency = currency,
+            cost = cost,
+            roundRequired = roundRequired
         };
 
         if (upgrades != null)
@@ -389,7 +398,7 @@ public class DriverData : ShopItem
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return saveKey != null ? saveKey.GetHashCode() : 0;
     }
 
     public static bool operator ==(DriverData a, DriverData b)

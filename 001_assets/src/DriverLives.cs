@@ -93,7 +93,7 @@ public class DriverLives
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return driverDataKey != null ? driverDataKey.GetHashCode() : 0;
     }
 
     public static bool operator ==(DriverLives a, DriverLives b)
