@@ -287,12 +287,15 @@ public class EconomyTests
 		Assert.Equal(0, s.roundData[1].stars);
 		Tap("UI Root/BuyCurrencyMenu/Popup/CloseBtn");
 
-		s.gems = 15;
+		// OK tapped again while the popup slides away skips nothing more
+		s.gems = 25;
+		Tap("UI Root/Common/SkipRoundPopup/OkBtn", 0.1f);
 		Tap("UI Root/Common/SkipRoundPopup/OkBtn", 2f);
-		Assert.Equal(5, (int)s.gems);
+		Assert.Equal(15, (int)s.gems);
 		Assert.Equal(3, s.roundData[1].stars);
+		Assert.Equal(0, s.roundData[2].stars);
 		s = Restart();
-		Assert.Equal(5, (int)s.gems);
+		Assert.Equal(15, (int)s.gems);
 		Assert.Equal(3, s.roundData[1].stars);
 	}
 

@@ -25,8 +25,11 @@ public class UIBoosterSkipRoundPopup : MonoBehaviour {
 	}
 	
 	public void OnOkBtn() {
+		if (booster == null)
+			return;
 		if (booster.price.isAffordable(CurrencyType.gems)) {
 			GameManager.Instance.playerSettings.gems -= booster.price;
+			booster = null;
 			Close();
 			
 			if (UImanager.Instance.singleplayerRaceResults.gameObject.activeInHierarchy) {
