@@ -134,7 +134,8 @@ public class PlayerInfo
         {
             return false;
         }
-        return a.GetHashCode() == b.GetHashCode();
+        return a.name == b.name && a.selectedKartKey == b.selectedKartKey && a.selectedDriverKey == b.selectedDriverKey && a.driverCosmetics == b.driverCosmetics
+            && a.kartCosmetics == b.kartCosmetics && a.driverRaceNumber == b.driverRaceNumber && a.gameCenterID == b.gameCenterID;
     }
 
     public static bool operator !=(PlayerInfo a, PlayerInfo b)

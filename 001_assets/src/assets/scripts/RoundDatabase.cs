@@ -136,9 +136,11 @@ public class RoundDatabase : MonoBehaviour
                 numberOfOpponents = this.numberOfOpponents,
                 opponentDifficulty = this.opponentDifficulty,
                 opponentDifficultySpread = this.opponentDifficultySpread,
+                nodeSkin = this.nodeSkin,
                 mode = this.mode,
-                starObjectives = this.starObjectives,
-                starRewards = this.starRewards,
+                starObjectives = (float[])this.starObjectives.Clone(),
+                starRewards = (int[])this.starRewards.Clone(),
+                boosters = (bool[])this.boosters.Clone(),
                 countDownTime = this.countDownTime,
                 roundTrackItems = this.roundTrackItems.Clone(),
                 renderOptions = this.renderOptions.Clone(),
@@ -224,7 +226,7 @@ public class RoundDatabase : MonoBehaviour
         public bool isFirstInGroup()
         {
             int groupIndex = 0;
-            foreach (RoundDatabase.RoundGroup group in RoundDatabase.instance.roundGroups) 
+            foreach (RoundDatabase.RoundGroup group in RoundDatabase.Instance.roundGroups) 
             {
                 if (group.rounds.Contains(this))
                 {
@@ -454,7 +456,7 @@ public class RoundDatabase : MonoBehaviour
         int index = AllRounds.IndexOf(round);
         int count = AllRounds.Count;
         List<Round> subGroup = new List<Round>();
-        for (int i = index; i < count; i++)
+        for (int i = index; i >= 0 && i < count; i++)
         {
             if (AllRounds[i].generation != round.generation || GetGroupIndex(AllRounds[i]) != GetGroupIndex(round))
             {

@@ -199,6 +199,7 @@ public class UIavatarController : MonoBehaviour {
 				bubbleHeight = bubbleHeight,
 				amount = amount,
 				currency = currency,
+				specialAction = specialAction,
 				showOnlyOnce = showOnlyOnce
 			};
 		}
