@@ -27,6 +27,7 @@ public class UILevelMapController : UIsingletonAccess
 			{
 				_nodes = new List<UILevelMapNode>();
 				List<Transform> nodeHolders = new List<Transform>(nodesContainer.GetComponentsInChildren<Transform>(true));
+				nodeHolders.Remove(nodesContainer.transform);
 				nodeHolders.Sort(x => x.name);
 				
 				foreach (var item in nodeHolders)

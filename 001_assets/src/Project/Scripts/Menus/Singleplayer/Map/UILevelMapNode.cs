@@ -54,6 +54,8 @@ public class UILevelMapNode : UIsingletonAccess
 		}
 		set{
 			_round = value;
+			_roundData = null;
+			_skin = null;
 			Refresh();
 		}
 	}
