@@ -2,6 +2,7 @@ using System.Linq;
 using BrameRel.RaceTrack;
 using UnityEngine;
 using Xunit;
+using BrameRel.Environment;
 using Environment = BrameRel.Environment.Environment;
 
 public class TrackTests
@@ -91,6 +92,16 @@ public class TrackTests
 			}
 		}
 
+		// with no environment the skirt still hangs from the edges of every segment
+		track.GetComponent<TrackEdgeSkirt>().OnGenerateMesh(null);
+		Assert.Equal(8, track.transform.Find("EdgeModel").childCount);
+
+		// a vertex half a metre in from the left wall and 0.8 up, put back from where it stands on the bend, keeps that place
+		TrackSpline.Transform bend = spline.Interpolate(1.5f);
+		TrackCrossSection.Vert post = new TrackCrossSection.Vert { pos = new Vector2(0.5f, 0.8f), anchor = TrackCrossSection.Anchor.LeftWall };
+		TrackCrossSection.SetVertPos(post, TrackCrossSection.GetVertWorldPos(post, bend), bend.right, bend.up, bend.at, bend.pos, 1f, 1f, bend.LeftWall, bend.RightWall);
+		Assert.True(Vector2.Distance(new Vector2(0.5f, 0.8f), post.pos) < 0.001f, "post " + post.pos);
+
 		// the start line and 12 grid boxes on the road, behind the line
 		Transform grid = track.transform.Find("StartingGrid");
 		Assert.Equal(13, grid.childCount);
@@ -102,6 +113,17 @@ public class TrackTests
 		}
 		AssertCoinsInPlace(track, 0.01f);
 		Assert.Equal(-0.5f, GameObject.Find("Infield").transform.position.y, 3);
+
+		// a base height map rising to the east raises the terrain east of the track, not north of it
+		Texture2D rise = new Texture2D(512, 512);
+		rise.SetPixels(Enumerable.Range(0, 512 * 512).Select(i => new Color(i % 512 / 512f, 0f, 0f)).ToArray());
+		Heightfield field = new GameObject("Heightfield").AddComponent<Heightfield>();
+		field.GenerateTerrain(track, environment, rise, track.GetComponent<TrackEdgeSkirt>(), 0f, 1f);
+		Assert.True(field.GetHeightAtWorldPosUsingHeightmap(new Vector3(150f, 0f, 0f)).y - field.GetHeightAtWorldPosUsingHeightmap(new Vector3(-150f, 0f, 0f)).y > 10f);
+
+		// a set as the manager makes it for a track with no items has empty buckets, and clones as a round's set does
+		TrackItemManager.TrackItemSet none = new TrackItemManager.TrackItemSet(spline.nodes.Count) { EnvironmentName = environment.name };
+		Assert.Equal(environment.name, none.Clone().EnvironmentName);
 
 		// reversed, the track runs the other way from the same start and the coins stay where they were
 		Vector3 forward = spline.Interpolate(0.5f).at;

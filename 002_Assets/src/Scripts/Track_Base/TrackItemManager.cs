@@ -80,9 +80,10 @@ namespace BrameRel.RaceTrack
 			public TrackItemSet Clone()
 			{
 				TrackItemSet ret = new TrackItemSet(trackItems.Length);
+				ret.EnvironmentName = EnvironmentName;
 				for (int i = 0; i < trackItems.Length; i++)
 				{
-					ret.trackItems[i] = trackItems[i].Clone();
+					ret.trackItems[i] = trackItems[i] != null ? trackItems[i].Clone() : null;
 				}
 				return ret;
 			}

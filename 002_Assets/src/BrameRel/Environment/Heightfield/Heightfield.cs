@@ -71,6 +71,10 @@ public class Heightfield : MonoBehaviour {
 		{
 			foreach (var bucket in itemManager.trackItems.trackItems)
 			{
+				if (bucket == null)
+				{
+					continue;
+				}
 				foreach (var itemInfo in bucket.trackItems)
 				{
 					TrackItem trackItem = itemInfo.TrackItem;
@@ -277,7 +281,7 @@ public class Heightfield : MonoBehaviour {
 			for (int x = 0; x < terrainSize; x++)
 			{
 				float pixelHeight = tex.GetPixel(x, y).r * baseMapScale + baseMapHeightOffset;
-				heights[x, y] = Mathf.Lerp(pixelHeight, heights[x, y], blendMask[x, y]);
+				heights[y, x] = Mathf.Lerp(pixelHeight, heights[y, x], blendMask[y, x]);
 			}
 		}
 	}

@@ -113,7 +113,7 @@ namespace BrameRel.RaceTrack
 
 					MeshFilter f = edge.GetComponent<MeshFilter>();
 					MeshRenderer r = edge.GetComponent<MeshRenderer>();
-					r.material = environment.InfieldMaterial;
+					if (environment != null) r.material = environment.InfieldMaterial;
 					r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 					r.receiveShadows = true;
 

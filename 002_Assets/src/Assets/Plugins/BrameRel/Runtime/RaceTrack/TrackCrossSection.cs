@@ -98,14 +98,14 @@ namespace BrameRel.RaceTrack
 
         public static void SetVertPos(Vert vert, Vector3 vertWorldPos, Vector3 trackRight, Vector3 trackUp, Vector3 trackAt, Vector3 trackPos, float leftScale, float rightScale, float leftWall, float rightWall)
         {
-            Vector2 vLW = trackPos + trackRight * (leftWall * leftScale);
-            Vector2 vRW = trackPos + trackRight * (rightWall * rightScale);
+            Vector3 vLW = trackPos + trackRight * (leftWall * leftScale);
+            Vector3 vRW = trackPos + trackRight * (rightWall * rightScale);
             
             Vector3 anchorPoint = trackPos;
             if(vert.anchor == Anchor.LeftWall) { anchorPoint = vLW; }
             if(vert.anchor == Anchor.RightWall) { anchorPoint = vRW;  }
 
-            vert.pos = vertWorldPos - anchorPoint;
+            vert.pos = new Vector2(Vector3.Dot(vertWorldPos - anchorPoint, trackRight), Vector3.Dot(vertWorldPos - anchorPoint, trackUp));
         }
         
         /// <summary>
