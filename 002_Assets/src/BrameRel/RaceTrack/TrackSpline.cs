@@ -43,7 +43,7 @@ namespace BrameRel.RaceTrack {
 				set
 				{
 					Vector3 binormal = Vector3.Cross(normal, outTangent.normalized);
-					binormal.y = Mathf.Asin(value * Mathf.Deg2Rad);
+					binormal.y = Mathf.Tan(value * Mathf.Deg2Rad);
 					normal = Vector3.Cross(outTangent.normalized, binormal.normalized);
 				}
 			}

@@ -36,7 +36,7 @@ namespace BrameRel.RaceTrack
 
 		public void SnapTrackSpacePosition(Vector3 worldPos, TrackSpline spline)
 		{
-			Vector3 pos = transform.position;
+			Vector3 pos = worldPos;
 
 			// find time
 			float time;

@@ -43,12 +43,12 @@ public class Heightfield : MonoBehaviour {
 	private static int debugFlippedBackfacingTris;
 
 	[ContextMenu("Generate Terrain")]
-	public void GenerateTerrain(Environment environment)
+	public void GenerateTerrain()
 	{
 		GameObject track = FindObjectOfType<RaceTrack.RaceTrack>().gameObject;
 		RaceTrack.RaceTrack raceTrack = track.GetComponent<RaceTrack.RaceTrack>();
 		TrackEdgeSkirt trackEdgeSkirt = track.GetComponent<TrackEdgeSkirt>();
-		GenerateTerrain(raceTrack, environment, null, trackEdgeSkirt, 0, 1);
+		GenerateTerrain(raceTrack, raceTrack.defaultEnvironment, null, trackEdgeSkirt, 0, 1);
 	}
 
 	public void GenerateTerrain(RaceTrack.RaceTrack track, Environment environment, Texture2D inputBaseHeightMap, TrackEdgeSkirt edgeSkirt, float baseOffest, float baseScale)
@@ -549,7 +549,7 @@ public class Heightfield : MonoBehaviour {
 
 
 		// now do the welding...
-		for (int iTri = 0; iTri < tris.Count - 3; iTri += 3)
+		for (int iTri = 0; iTri < tris.Count; iTri += 3)
 		{
 			int index0 = tris[iTri + 0];
 			int index1 = tris[iTri + 1];

@@ -63,6 +63,7 @@ namespace BrameRel.RaceTrack
 			Transform edgeModelTransform = transform.FindChild(edgeModelObjectName);
 			if (refresh && edgeModelTransform != null)
 			{
+				foreach (MeshFilter oldMeshFilter in edgeModelTransform.GetComponentsInChildren<MeshFilter>()) DestroyImmediate(oldMeshFilter.sharedMesh);
 				DestroyImmediate(edgeModelTransform.gameObject);
 				edgeModelTransform = null;
 			}
@@ -93,7 +94,11 @@ namespace BrameRel.RaceTrack
 				Transform segment = edgeModel.transform.FindChild(segmentName);
 				if (segment != null && !refresh && !dirtySegmentIndices.Contains(i)) continue;
 
-				if (segment != null) DestroyImmediate(segment.gameObject);
+				if (segment != null)
+				{
+					foreach (MeshFilter oldMeshFilter in segment.GetComponentsInChildren<MeshFilter>()) DestroyImmediate(oldMeshFilter.sharedMesh);
+					DestroyImmediate(segment.gameObject);
+				}
 
 				GameObject segmentObj = new GameObject(segmentName);
 				segmentObj.transform.parent = edgeModel.transform;

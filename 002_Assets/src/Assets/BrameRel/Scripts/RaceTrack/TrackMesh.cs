@@ -26,6 +26,7 @@ namespace BrameRel.RaceTrack
 			
 			if (refresh && trackModelTransform != null)
 			{
+				foreach (MeshFilter oldMeshFilter in trackModelTransform.GetComponentsInChildren<MeshFilter>()) DestroyImmediate(oldMeshFilter.sharedMesh);
 				DestroyImmediate(trackModelTransform.gameObject);
 				trackModelTransform = null;
 			}
@@ -62,6 +63,7 @@ namespace BrameRel.RaceTrack
 			
 				if (segmentTransform != null)
 				{
+					foreach (MeshFilter oldMeshFilter in segmentTransform.GetComponentsInChildren<MeshFilter>()) DestroyImmediate(oldMeshFilter.sharedMesh);
 					DestroyImmediate(segmentTransform.gameObject);
 				}
 				

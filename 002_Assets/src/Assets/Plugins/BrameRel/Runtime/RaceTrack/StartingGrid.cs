@@ -135,6 +135,7 @@ namespace BrameRel.RaceTrack
             var existingGrid = transform.FindChild(gridObjectName);
             if (existingGrid != null)
             {
+                foreach (MeshFilter oldMeshFilter in existingGrid.GetComponentsInChildren<MeshFilter>()) DestroyImmediate(oldMeshFilter.sharedMesh);
                 DestroyImmediate(existingGrid.gameObject);
             }
             
