@@ -130,14 +130,19 @@ public class MultiplayerTests
 		EngineHost.Run(5f);
 		Assert.Equal("Racing", RaceManager.Instance.currentState);
 
-		// the line crossed three times (as VehicleRaceLogic does), the first crossing starting lap 1
-		int coins = GameManager.Instance.playerSettings.coins;
+		// the line crossed three times (as VehicleRaceLogic does), the first crossing starting lap 1;
+		// a German device shows 1.000 coins, which the results count up from
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		GameManager.Instance.playerSettings.coins = 1000;
 		for (int lap = 0; lap < 4; lap++) me.OnLapCompleted();
 		Assert.Equal("PostRaceParade", RaceManager.Instance.currentState);
-		Assert.Equal(coins + 50, (int)GameManager.Instance.playerSettings.coins);
+		Assert.Equal(1050, (int)GameManager.Instance.playerSettings.coins);
 		EngineHost.Run(3f);
 		Assert.Equal("1.", Text("UI Root/MultiplayerResults/ResultTemplate(Clone)/Position"));
 		Assert.Equal("50", Text("UI Root/MultiplayerResults/ResultTemplate(Clone)/Award"));
+		Assert.Equal("1.050", Text("UI Root/Common/Currency/CurrencyDisplay/Coins/Label"));
+		System.Globalization.CultureInfo.CurrentCulture = culture;
 
 		Tap("UI Root/MultiplayerResults/ContinueButton");
 		EngineHost.Run(3f);

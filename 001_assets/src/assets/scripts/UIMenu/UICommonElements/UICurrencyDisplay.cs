@@ -38,9 +38,9 @@ public class UICurrencyDisplay : UItransition {
     }
 
     private int DisplayedTextToInt(string text) {
-        //removes the comma
+        //removes the locale's group separator
         // 10,000 to 10000
-        char[] splitChar = { ',' };
+        char[] splitChar = System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator.ToCharArray();
         int amount = 0;
 
         while ((amount = text.IndexOfAny(splitChar)) >= 0) {
@@ -131,8 +131,9 @@ public class UICurrencyDisplay : UItransition {
             from = Mathf.Clamp(from, 0, game.playerSettings.GetCurrencyAmount(type));
 
             if (spawnPt != Vector3.zero) {
+                int amount = from;
                 SpawnFlyingCurrency(spawnPt, type, () => {
-                    SetLabelText(from, type);
+                    SetLabelText(amount, type);
                 });
             }
             yield return new WaitForSeconds(0.025f);
