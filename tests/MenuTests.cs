@@ -64,6 +64,9 @@ public class MenuTests
 		}
 		Assert.Equal("SOUND OFF", settings.soundLabel.text);
 		Assert.False(UImanager.Instance.startMenu.gameServicesBtn.gameObject.activeSelf);
+		Tap("UI Root/SettingsMenu/CloseBtn", 0.1f);
+		Tap("UI Root/StartMenu/SettingsButton");                       // reopened while closing, it stays open
+		Assert.True(settings.gameObject.activeSelf);
 		Tap("UI Root/SettingsMenu/CloseBtn");
 		Assert.False(settings.gameObject.activeSelf);
 

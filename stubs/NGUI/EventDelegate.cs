@@ -65,6 +65,11 @@ public class EventDelegate
 		}
 	}
 
+	public static bool Remove(List<EventDelegate> list, Callback callback)
+	{
+		return list.RemoveAll(ed => ed != null && ed.mCall != null && ed.mCall.Equals(callback)) > 0;
+	}
+
 	public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot = false)
 	{
 		foreach (EventDelegate ed in list)

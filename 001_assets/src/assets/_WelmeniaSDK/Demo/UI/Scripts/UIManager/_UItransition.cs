@@ -61,6 +61,7 @@ public class UItransition : UIsingletonAccess
                 if (u.tweenGroup == transition.tweenGroup)
                 {
                     openingTweenCount++;
+                    EventDelegate.Remove(u.onFinished, OnTweenFinishedClosing);
                     EventDelegate.Add(u.onFinished, OnTweenFinishedOpening, true);
                     u.PlayForward();
                 }

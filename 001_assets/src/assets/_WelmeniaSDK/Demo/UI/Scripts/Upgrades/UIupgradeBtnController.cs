@@ -59,6 +59,7 @@ public class UIupgradeBtnController : MonoBehaviour
             if (u.tweenGroup == transition.tweenGroup)
             {
                 openingTweenCount++;
+                EventDelegate.Remove(u.onFinished, OnTweenFinishedClosing);
                 EventDelegate.Add(u.onFinished, OnTweenFinishedOpening, true);
                 u.PlayForward();
             }
