@@ -42,6 +42,15 @@ public class MultiplayerTests
 		Assert.NotNull(scene.GetDriver(0).transform.FindFirstChild("Head01"));
 		Assert.Null(scene.GetDriver(1));
 		Assert.Equal("Player", Text(Lobby + "Markers/Marker Template(Clone)/NameLabel"));
+		// the marker shrinks and fades while its driver is far off, and is whole again when the driver is back
+		MarkerUI marker = Object.FindObjectOfType<MarkerUI>();
+		scene.driverPositions[0].position += new Vector3(0, 0, 40);
+		EngineHost.Run(0.1f);
+		Assert.True(marker.panel.alpha < 0.5f && marker.transform.localScale.x < 1f);
+		scene.driverPositions[0].position -= new Vector3(0, 0, 40);
+		EngineHost.Run(0.1f);
+		Assert.Equal(new Vector3(1, 1, 1), marker.transform.localScale);
+		Assert.Equal(1f, marker.panel.alpha);
 		Assert.StartsWith("Waiting for players!\n1 connected", Text(Lobby + "DebugMessage"));
 
 		// alone: no countdown, even past the 30 s a second player would get

@@ -118,6 +118,7 @@ public class MarkerUI : MonoBehaviour
 				{
 					Debug.Log("No cached player found, requesting...");
 					GameServices.RequestPlayerData(gameCenterId);
+					hasProfilePhoto = true; // retry below until the requested data is cached
 				}
 				else
 				{
@@ -281,9 +282,17 @@ public class MarkerUI : MonoBehaviour
 				var scale = Mathf.Lerp(1, scaleAtMaxDist, (Depth - scaleMinDist) / (maxDist - scaleMinDist));
 				transform.localScale = new Vector3(scale, scale, 1);
 			}
+			else
+			{
+				transform.localScale = new Vector3(1, 1, 1);
+			}
 			if (Depth > alphaMinDist)
 			{
 				panel.alpha = Mathf.Lerp(1, 0, (Depth - alphaMinDist) / (maxDist - alphaMinDist));
+			}
+			else
+			{
+				panel.alpha = 1;
 			}
 			
 		}
