@@ -95,8 +95,11 @@ public class UIplayerPortrait : MonoBehaviour
         RenderTexture targetTexture = RenderTexture.GetTemporary(w, h);
         helmetCam.targetTexture = targetTexture;
 
+        int[] childLayers = new int[helmetGameObject.transform.childCount];
+        int childIndex = 0;
         foreach(Transform child in helmetGameObject.transform) 
         {
+            childLayers[childIndex++] = child.gameObject.layer;
             child.gameObject.layer = HELMET_TEMP_LAYER;
         }
         
@@ -108,9 +111,17 @@ public class UIplayerPortrait : MonoBehaviour
         toTexture.Apply();
 
         targetTexture.DiscardContents();
+        RenderTexture.active = null;
+        RenderTexture.ReleaseTemporary(targetTexture);
         targetTexture = null;
 
         Sprite newHelmetSprite = Sprite.Create(toTexture, new Rect(0,0,w,h), Vector2.zero);
+
+        childIndex = 0;
+        foreach(Transform child in helmetGameObject.transform) 
+        {
+            child.gameObject.layer = childLayers[childIndex++];
+        }
 
         DestroyImmediate(helmetCam.gameObject);
         
