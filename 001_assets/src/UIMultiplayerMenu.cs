@@ -550,6 +550,7 @@ public class UIMultiplayerMenu : Photon.MonoBehaviour
         {
             if (Time.time - timeAtJoinRequest > joinRoomTimeoutSeconds || joinGameFailed)
             {
+                multiplayerMessage.ShowMessage("No Connection...", 5);
                 ShowDebugMessage("Join room timed out!", 3f);
                 yield break;
             }

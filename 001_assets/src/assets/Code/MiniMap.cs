@@ -149,6 +149,7 @@ public class MiniMap : MonoBehaviour
 
         if(meshFilter != null)
         {
+            DestroyImmediate(meshFilter.sharedMesh);
             DestroyImmediate(meshFilter);
         }
 
@@ -160,6 +161,7 @@ public class MiniMap : MonoBehaviour
         var start = transform.FindChild("start");
         if(start != null)
         {
+            DestroyImmediate(start.GetComponent<MeshFilter>().sharedMesh);
             DestroyImmediate(start.gameObject);
         }
     }

@@ -42,7 +42,7 @@ public class MiniMapHUD : MonoBehaviour
     {
         foreach(var ui in racerSprites.Values)
         {
-            DestroyImmediate(ui);
+            DestroyImmediate(ui.gameObject);
         }
 
         racerSprites.Clear();

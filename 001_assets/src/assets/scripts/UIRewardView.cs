@@ -131,6 +131,7 @@ public class UIRewardView : MonoBehaviour {
 	
 		if (currentReward.type == Reward.Type.WatchVideoAd)
 		{
+			VideoAds.OnFinishedVideo -= OnFinishedVideo;
 			VideoAds.OnFinishedVideo += OnFinishedVideo;
 			VideoAds.WatchVideo();
 		} 

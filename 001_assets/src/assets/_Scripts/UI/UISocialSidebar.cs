@@ -87,7 +87,7 @@ public class UISocialSidebar : MonoBehaviour {
 		foreach(UIsocialSidebarItem item in items) {
 			Action onComplete = null;
 			if (item.playerData != null) {
-				if (delayer == items.Count-1) {
+				if (delayer == items.FindAll(x => x.playerData != null).Count-1) {
 					onComplete = delegate {
 						rankingsContainer.SetActive(false);
 						
