@@ -20,6 +20,10 @@ public class UIRaceLoadingScreen : MonoBehaviour
 		{
 			miniBoosterIcons.gameObject.SetActive(false);
 		}
+		else
+		{
+			miniBoosterIcons.gameObject.SetActive(true);
+		}
 
 		//show
 		UIPanel p = GetComponent<UIPanel>();
