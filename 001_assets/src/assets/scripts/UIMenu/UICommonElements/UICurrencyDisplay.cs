@@ -131,9 +131,8 @@ public class UICurrencyDisplay : UItransition {
             from = Mathf.Clamp(from, 0, game.playerSettings.GetCurrencyAmount(type));
 
             if (spawnPt != Vector3.zero) {
-                int amount = from;
                 SpawnFlyingCurrency(spawnPt, type, () => {
-                    SetLabelText(amount, type);
+                    SetLabelText(from, type);
                 });
             }
             yield return new WaitForSeconds(0.025f);
