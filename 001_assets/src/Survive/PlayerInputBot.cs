@@ -121,6 +121,11 @@ public class PlayerInputBot : PlayerInput
 
     protected void OnDrawGizmos()
     {
+        if (logic == null)
+        {
+            return;
+        }
+
         Gizmos.color = Color.blue;
         Gizmos.DrawWireSphere(advRacingLineMarker.pos, 0.25f);
 

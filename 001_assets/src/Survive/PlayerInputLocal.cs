@@ -62,7 +62,7 @@ public class PlayerInputLocal : PlayerInput
             steeringSens = UImanager.Instance.settingsMenu.steeringSensitivity;
         }
 
-        if (UImanager.Instance != null)
+        if (UImanager.Instance != null && UImanager.Instance.racingHUD != null)
         {
             UImanager.Instance.racingHUD.UpdateInput(this);
         }
