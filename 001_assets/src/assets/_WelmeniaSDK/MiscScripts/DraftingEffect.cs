@@ -106,7 +106,8 @@ public class DraftingEffect : MonoBehaviour
 		Vector2 fResult = new Vector2(resultPos.x, resultPos.z);
 		Vector2 fPosition = new Vector2(position.x, position.z);
 		float sideDist = Vector2.Distance (fResult, fPosition);
-		float frontNorm = Vector2.Distance (fp1, fResult) / Vector2.Distance (fp2, fp1);	// Normalized distance measure 0 -> 1 along the front wall
+		float frontLength = Vector2.Distance (fp2, fp1);
+		float frontNorm = frontLength > 0f ? Vector2.Distance (fp1, fResult) / frontLength : 0f;	// Normalized distance measure 0 -> 1 along the front wall
 		
 		// Check if we are within the wall of the wake
 		if (sideDist > wakeWidth / 2f)
