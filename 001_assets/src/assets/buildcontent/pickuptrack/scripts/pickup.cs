@@ -34,11 +34,11 @@ public class Pickup : TrackItem
         // count coins
         if (itemInfo.templateName == "Coin")
         {
-            RaceManager.Instance.LocalPlayer.NumCoinsCollected++;
+            vehicleBase.RaceLogic.racerInfo.NumCoinsCollected++;
         }
         else if (itemInfo.templateName == "BeatTheClock")
         {
-            RaceManager.Instance.LocalPlayer.TotalRaceTime -= 2;
+            vehicleBase.RaceLogic.racerInfo.TotalRaceTime -= 2;
         }
 
 		//Handle Powerup
