@@ -68,7 +68,7 @@ public class VehicleSimple : VehicleBase {
 		skidEmitterIDLeft = BrameRel.Racing.SkidMarkSystem.GetUniqueEmitterID();
 		skidEmitterIDRight = BrameRel.Racing.SkidMarkSystem.GetUniqueEmitterID();
 
-		engineSound.Play();
+		engineSound.Invoke("Play", 0f);
 		base.Start();
 	}
 
@@ -81,7 +81,7 @@ public class VehicleSimple : VehicleBase {
 
 
 		float diff = properties.rideHeight - dist;
-		transform.Translate(groundPlane.normal * diff);
+		transform.Translate(groundPlane.normal * diff, Space.World);
 
         //USE DRIFT
         if (vehicleModel != null) {
@@ -164,7 +164,7 @@ public class VehicleSimple : VehicleBase {
 		forwardVelocity -= Mathf.Abs(adjustedSteeringAngle) * effectiveness * 500 * dt; //bleed off speed from steer angle
 		
 		Quaternion YtoNormal = Quaternion.FromToRotation(transform.up, lastGroundNormal) * transform.rotation;
-		transform.rotation = YtoNormal * Quaternion.AngleAxis(rotationVelocity * dt * Mathf.Rad2Deg, lastGroundNormal);
+		transform.rotation = Quaternion.AngleAxis(rotationVelocity * dt * Mathf.Rad2Deg, lastGroundNormal) * YtoNormal;
 		
 		velocity = forwardVelocity * transform.forward + correctionVelocity;
 		transform.Translate(velocity * dt,Space.World);

@@ -61,7 +61,7 @@ public class VehicleEngine : MonoBehaviour {
 		turboMultiplier = 1;
 
 		if (engineSound != null) {
-			engineSound.Play();
+			engineSound.Invoke("Play", 0f);
 		}
 	}
 
