@@ -266,7 +266,7 @@ public class VehicleAnimator : MonoBehaviour
 			// Procedural wheel steer
 			if (useProceeduralSteering)
 			{
-				if (wheelModels[0] != null && wheelModels[1] != null && wheelModels[2] != null && wheelModels[3] != null)
+				if (wheelModels.Length >= 4 && wheelModels[0] != null && wheelModels[1] != null && wheelModels[2] != null && wheelModels[3] != null)
 				{
 					float[] wheelSteerAngle = { steeringLeft * Mathf.Rad2Deg, steeringRight * Mathf.Rad2Deg};
 

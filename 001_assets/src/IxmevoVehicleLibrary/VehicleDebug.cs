@@ -65,6 +65,8 @@ public class VehicleDebug : MonoBehaviour
 		Quaternion predictedRot = Quaternion.AngleAxis(aRotY, xform.up);
 
 		debugPos.Add(new DebugPos() { predicted = true, pos = predictedPos, up = xform.up, at = predictedRot * Vector3.forward, time = Time.time });
+
+        debugPos.RemoveAll((DebugPos p) => { return p.time < Time.time - 5.0f; });
     }
 
     public void AddDebugMarkerWithPrediction(Vector3 pos, Vector3 pos2)

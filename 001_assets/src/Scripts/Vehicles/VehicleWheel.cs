@@ -191,6 +191,8 @@ public class VehicleWheel {
 			LastGroundNormal = hit.normal;
 			LastGroundPos = hit.point;
 			IsOnGround = hit.distance - 1 < tyreDiameter / 2 + 0.1f;
+		} else {
+			IsOnGround = false;
 		}
 	}
 	

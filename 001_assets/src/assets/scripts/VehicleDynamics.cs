@@ -83,7 +83,7 @@ public class VehicleDynamics : VehicleBase {
 
 	public float DriveForce {
 		get {
-			return engine.DriveTorque * (properties.rearTyreDiameter * 0.5f);
+			return engine.DriveTorque / (properties.rearTyreDiameter * 0.5f);
 		}
 	}
 

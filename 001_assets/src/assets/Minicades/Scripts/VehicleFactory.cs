@@ -335,9 +335,9 @@ public class VehicleFactory
             properties.frontTrack = Vector3.Distance(wheelObjects[0].position, wheelObjects[1].position) + (height1 * 2);
             properties.rearTrack = Vector3.Distance(wheelObjects[2].position, wheelObjects[3].position) + (height2 * 2);
         }
-        catch
+        catch (Exception e)
         {
-
+            Debug.LogException(e);
         }
 
         //Reposition Kart on ground using new height

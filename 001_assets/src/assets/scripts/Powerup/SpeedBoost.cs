@@ -18,7 +18,7 @@ public class SpeedBoost : PowerupBase
 		effect.attachedVehicle.Animator.PlayBoostEvent();
 		// play sfx
 		if (usePowerupSound != null)
-			AudioSource.PlayClipAtPoint(usePowerupSound, transform.position);
+			AudioSource.PlayClipAtPoint(usePowerupSound, effect.attachedVehicle.transform.position);
 	}
 
 	public override void OnEffectUpdate(PowerupEffect effect)

@@ -19,7 +19,7 @@ public class PowerupBase : MonoBehaviour
 	{
 		if (usePowerupSound != null)
 		{
-			AudioSource.PlayClipAtPoint(usePowerupSound, this.transform.position, 1.0f);	
+			AudioSource.PlayClipAtPoint(usePowerupSound, launchingVehicle.transform.position, 1.0f);	
 		}
 	}
 	
