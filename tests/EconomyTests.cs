@@ -349,7 +349,7 @@ public class EconomyTests
 		Assert.Equal(0, (int)s.coins);
 		Assert.Equal(5, (int)s.gems);
 		s.gems = 15;
-		Tap(Iap + "[5]/Btn/PriceBtn", 3f);
+		Tap(Iap + "[5]/Btn/PriceBtn", 4f);
 		Assert.Equal(2500, (int)s.coins);
 		Assert.Equal(5, (int)s.gems);
 		Assert.Equal("2,500", UImanager.Instance.common.currencyDisplay.currencies[0].label.text);

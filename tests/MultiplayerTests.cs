@@ -150,6 +150,7 @@ public class MultiplayerTests
 		EngineHost.Run(3f);
 		Assert.Equal("1.", Text("UI Root/MultiplayerResults/ResultTemplate(Clone)/Position"));
 		Assert.Equal("50", Text("UI Root/MultiplayerResults/ResultTemplate(Clone)/Award"));
+		EngineHost.Run(1f);
 		Assert.Equal("1.050", Text("UI Root/Common/Currency/CurrencyDisplay/Coins/Label"));
 		System.Globalization.CultureInfo.CurrentCulture = culture;
 

@@ -131,8 +131,9 @@ public class UICurrencyDisplay : UItransition {
             from = Mathf.Clamp(from, 0, game.playerSettings.GetCurrencyAmount(type));
 
             if (spawnPt != Vector3.zero) {
+                int amount = from;
                 SpawnFlyingCurrency(spawnPt, type, () => {
-                    SetLabelText(from, type);
+                    SetLabelText(amount, type);
                 });
             }
             yield return new WaitForSeconds(0.025f);
