@@ -32,7 +32,7 @@ public class UILevelMapController : UIsingletonAccess
 				
 				foreach (var item in nodeHolders)
 				{
-					GameObject go = (GameObject)Instantiate(nodePrefab);
+					GameObject go = Instantiate(nodePrefab);
 					go.transform.parent = item;
 					go.transform.localPosition = Vector3.zero;
 					go.transform.localRotation = Quaternion.identity;

@@ -600,7 +600,7 @@ public class UIMultiplayerMenu : Photon.MonoBehaviour
         options.maxPlayers = 4;
         options.isOpen = true;
         options.isVisible = true;
-        PhotonNetwork.CreateRoom((string) null, options, TypedLobby.Default);
+        PhotonNetwork.CreateRoom(null, options, TypedLobby.Default);
     }
 
     public void OnLeftRoom()

@@ -85,7 +85,7 @@ public class UIsingleplayerRaceResults : UImenu
             StartCoroutine("WinAnimSequence");
         }
  
-        StartCoroutine("DelayedShowDriverLives", (object)gotNewStars);
+        StartCoroutine("DelayedShowDriverLives", gotNewStars);
  
         if (Tutorial.active == false)
         {      

@@ -50,7 +50,7 @@ public class VehicleFactory
         Debug.Log("VehicleFactory: Creating vehicle from prefab \"" + chassisName + "\"");
 
         var prefab = (GameObject)Resources.Load(vehiclePrefabFolder + "/" + chassisName);
-        var myKart = (GameObject)GameObject.Instantiate(prefab);
+        var myKart = GameObject.Instantiate(prefab);
 
         myKart.SetActive(true);
         myKart.transform.parent = parent;
@@ -522,7 +522,7 @@ public class VehicleFactory
             return null;
         }
 
-        var driver = GameObject.Instantiate(driverPrefab) as GameObject;
+        var driver = GameObject.Instantiate(driverPrefab);
 
         //Set active
         driver.SetActive(true);

@@ -53,7 +53,7 @@ public class MarkerUI : MonoBehaviour
 			return null;
 		}
 
-		var marker = GameObject.Instantiate(markerTemplate) as GameObject;
+		var marker = GameObject.Instantiate(markerTemplate);
 		var misc = marker.GetComponent<MarkerUI>();
 		
 		marker.transform.parent = parent;

@@ -82,7 +82,7 @@ public class DemoRunner : MonoBehaviour
         }
 
         // finally create the track
-        GameObject trackGameObject = (GameObject)Instantiate(demoRound.track.gameObject);
+        GameObject trackGameObject = Instantiate(demoRound.track.gameObject);
         trackGameObject.name = "Demo Track";
         trackGameObject.transform.SetParent(transform);
         trackGameObject.SetLayer(gameObject.layer);

@@ -177,7 +177,7 @@ public class UISocialSidebar : MonoBehaviour {
 	
 
 	private UIsocialSidebarItem SpawnItem(int i) {
-		GameObject go = Instantiate(prefab) as GameObject;
+		GameObject go = Instantiate(prefab);
 		go.transform.parent = gameObject.transform;
 		go.transform.localScale = Vector3.one * 1;
 		go.transform.localRotation = Quaternion.identity;

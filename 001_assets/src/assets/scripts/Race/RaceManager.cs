@@ -463,7 +463,7 @@ public class RaceManager : MonoBehaviour {
 		// Generate the track. 
 		if(trackObject == null)
 		{
-			trackObject = GameObject.Instantiate(round.track.gameObject) as GameObject;
+			trackObject = GameObject.Instantiate(round.track.gameObject);
 			trackObject.name = round.track.gameObject.name;
 		}
 		RaceTrack.RaceTrack track = trackObject.GetComponent<RaceTrack.RaceTrack>();
@@ -642,7 +642,7 @@ public class RaceManager : MonoBehaviour {
 		{
 			float total_time = player.TotalRaceTime;
 				Debug.Log("totalTime = " + total_time);
-				total_time = (float)Math.Round((double)total_time, 2);
+				total_time = (float)Math.Round(total_time, 2);
 				Debug.Log("after proc totalTime = " + total_time);
 			for (int s = 0; s < 3; ++s)
 			{
@@ -656,7 +656,7 @@ public class RaceManager : MonoBehaviour {
 		case RoundDatabase.Round.Mode.BeatTheClock:
 			float total_time2 = round.countDownTime - player.TotalRaceTime;
 				Debug.Log("totalTime = " + total_time2);
-				total_time2 = (float)Math.Round((double)total_time2, 2);
+				total_time2 = (float)Math.Round(total_time2, 2);
 				Debug.Log("after proc totalTime = " + total_time2);
 			for (int s = 0; s < 3; ++s)
 			{

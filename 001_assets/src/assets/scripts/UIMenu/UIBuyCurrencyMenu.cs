@@ -110,7 +110,7 @@ public class UIBuyCurrencyMenu : MonoBehaviour {
 			freeGemsItem.SetActive(freeGems);
 			
 			foreach (PurchaseData purchase in ItemDatabase.Instance.purchases) {
-				GameObject go = Instantiate(itemPrefab) as GameObject;
+				GameObject go = Instantiate(itemPrefab);
 				go.transform.parent = itemsContainer.transform;
 				go.transform.localScale = Vector3.one;
 				go.transform.localRotation = Quaternion.identity;

@@ -33,7 +33,7 @@ public class UIlevelMapPlayerPortraits : MonoBehaviour {
 	}
 
 	private UIplayerPortrait SpawnPortrait() {
-		GameObject portraitObj = (GameObject)Instantiate(prefab);
+		GameObject portraitObj = Instantiate(prefab);
 		portraitObj.transform.parent = this.gameObject.transform;
 		portraitObj.transform.localScale = Vector3.one * 1;
 		portraitObj.transform.localRotation = Quaternion.identity;
