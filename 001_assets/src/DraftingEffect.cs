@@ -114,7 +114,6 @@ public class DraftingEffect : MonoBehaviour
 			return 0f;
 		
 		// Get our draft amount using normalised age of the towpoints on the front wall
-        float result = Mathf.Lerp(1 - p1.Age / MaxLifetime, 1 - p2.Age / MaxLifetime, frontNorm);
-		return result;
+		return Mathf.Lerp(1 - p1.Age / MaxLifetime, 1 - p2.Age / MaxLifetime, frontNorm);
 	}
 }

@@ -322,9 +322,7 @@ public class EngineSoundSystem : MonoBehaviour
 	/// </summary>
 	public void Play()
 	{
-		AudioSource[] sources = AllAudioSources;
-
-		foreach (AudioSource audioSource in sources)
+		foreach (AudioSource audioSource in AllAudioSources)
 		{
 			audioSource.Play();
 		}
@@ -332,9 +330,7 @@ public class EngineSoundSystem : MonoBehaviour
 
 	public void Pause()
 	{
-		AudioSource[] sources = AllAudioSources;
-
-		foreach (AudioSource audioSource in sources)
+		foreach (AudioSource audioSource in AllAudioSources)
 		{
 			audioSource.Pause();
 		}
@@ -342,9 +338,7 @@ public class EngineSoundSystem : MonoBehaviour
 
 	public void Stop()
 	{
-		AudioSource[] sources = AllAudioSources;
-
-		foreach (AudioSource audioSource in sources)
+		foreach (AudioSource audioSource in AllAudioSources)
 		{
 			audioSource.Stop();
 		}

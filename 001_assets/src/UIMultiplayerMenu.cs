@@ -229,8 +229,7 @@ public class UIMultiplayerMenu : Photon.MonoBehaviour
                     int raceStartCountdownInteger = Mathf.RoundToInt((float)raceStartCountdown);
                     raceStartCountdownInteger = Mathf.Clamp(raceStartCountdownInteger, 1, Int32.MaxValue);
 
-                    string raceCountdownText = "RACE STARTS IN " + raceStartCountdownInteger;
-                    raceCountdownLabel.text = raceCountdownText;
+                    raceCountdownLabel.text = "RACE STARTS IN " + raceStartCountdownInteger;
                     raceCountdownLabel.gameObject.SetActive(true);
 
                     // race start time has been reached, will now start the race

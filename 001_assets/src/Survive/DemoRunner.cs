@@ -93,7 +93,7 @@ public class DemoRunner : MonoBehaviour
         trackItemManager.trackItems.EnvironmentName = demoRound.environment.name;
             
         // Trigger track item generation
-        TrackEdgeSkirt edgeSkirt = trackGameObject.EnsureComponent<TrackEdgeSkirt>();
+        trackGameObject.EnsureComponent<TrackEdgeSkirt>();
         var triggerables = trackGameObject.GetInterfacesInChildren<ITrackEditorUpdatable>();
         foreach (ITrackEditorUpdatable trigger in triggerables)
         {

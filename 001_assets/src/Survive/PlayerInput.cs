@@ -112,9 +112,7 @@ public class PlayerInput : MonoBehaviour
         {
             packedControls |= (1 << 13);
         }
-        short s = (short)packedControls;
-
-        return s;
+        return (short)packedControls;
     }
 
     protected virtual void UpdateInputPostRace(float deltaTime, float targetSpeed, float maxThrottle)
@@ -145,9 +143,8 @@ public class PlayerInput : MonoBehaviour
     {
         char[] b = new char[16];
         int pos = 15;
-        int i = 0;
 
-        for (i = 0; i < 16; i++)
+        for (int i = 0; i < 16; i++)
         {
             if ((n & (1 << i)) != 0)
             {

@@ -30,8 +30,7 @@ public class PlayerInfo
     {
         get
         {
-            KartData kartFromKey = ItemDatabase.GetKartFromKey(selectedKartKey);
-            KartData kartData = kartFromKey.Clone();
+            KartData kartData = ItemDatabase.GetKartFromKey(selectedKartKey).Clone();
             kartData.ApplySerialisedCosmetics(kartCosmetics, clearExisting: true);
             return kartData;
         }
@@ -41,8 +40,7 @@ public class PlayerInfo
     {
         get
         {
-            DriverData driverFromKey = ItemDatabase.GetDriverFromKey(selectedDriverKey);
-            DriverData driverData = driverFromKey.Clone();
+            DriverData driverData = ItemDatabase.GetDriverFromKey(selectedDriverKey).Clone();
             driverData.ApplySerialisedCosmetics(driverCosmetics, clearExisting: true);
             driverData.raceNumber = driverRaceNumber;
             return driverData;

@@ -268,8 +268,7 @@ public class VehicleWheel {
 		float theta = 0;
 		Vector3[] circle = new Vector3[points + 1];
 		for (int i = 0; i <= points; i++) {
-			Vector3 upVector = new Vector3(0, radius * Mathf.Cos(theta), radius * Mathf.Sin(theta));
-			circle[i] = upVector;
+			circle[i] = new Vector3(0, radius * Mathf.Cos(theta), radius * Mathf.Sin(theta));
 			theta += TwoPI / points;
 		}
 		for (int i = 0; i < points; i++) {

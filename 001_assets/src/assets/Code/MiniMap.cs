@@ -168,7 +168,6 @@ public class MiniMap : MonoBehaviour
     
     public void RenderToTexture(Camera existingUICamera)
     {
-        var originalLayer = gameObject.layer;
         var renderLayer = 30;
 
         gameObject.EnsureComponent<MeshFilter>();

@@ -14,13 +14,11 @@ public class RewardDatabase : ScriptableObject
         // find a reward that is the time category or lower and is at the specified location
         // rewards are checked in list order (by design)
 
-        var reward = rewards.Where(
+        return rewards.Where(
                 r => r.location == location && 
                      r.requirements <= achievement && 
                      r.frequency <= timeCategory && 
                      (allowVideoAds || r.type != Reward.Type.WatchVideoAd)).FirstOrDefault();
-
-        return reward;
     }
 
     private static Reward.Frequency GetTimeCategory(double timeSinceLastReward)

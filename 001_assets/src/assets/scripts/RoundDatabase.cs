@@ -421,10 +421,8 @@ public class RoundDatabase : MonoBehaviour
 
     public Round GetHighestAvailableRound()
     {
-        Round highestRound = AllRounds.FindLast(round => 
+        return AllRounds.FindLast(round => 
                     { var data = GameManager.Instance.GetRoundData(round); return data.state == Round.State.unlocked; });
-
-        return highestRound;
     }
 
     public Round GetNextRound(Round round)

@@ -38,8 +38,7 @@ public class UIRewardView : MonoBehaviour {
 		Debug.Log ("Minutes since last reward: " + (hoursSinceLastAdView/60));
 
 		// Is video ready?
-		bool videoReady = false;
-		videoReady = VideoAds.isReady;
+		bool videoReady = VideoAds.isReady;
 			
 		//Get that reward.
 		currentReward = database.FindBestReward(hoursSinceLastAdView, location, achievement, videoReady);

@@ -56,12 +56,11 @@ public class VehicleFactoryDataAdapter
             }
         }
 
-        Transform myParent = parent;
         var chassisPart = new VehicleFactory.Part(chassisKey) { position = chassisUpgrade.Position, rotation = chassisUpgrade.Rotation, scale = chassisUpgrade.Scale };
         var wheelFrontPart = new VehicleFactory.Part(tyreKeyFl) { position = tyreUpgrade.Position, rotation = tyreUpgrade.Rotation, scale = tyreUpgrade.Scale };
         var wheelRearPart = new VehicleFactory.Part(tyreKeyRl) { position = tyreUpgrade.Position, rotation = tyreUpgrade.Rotation, scale = tyreUpgrade.Scale };
         var enginePart = new VehicleFactory.Part(engineKey) { position = engineUpgrade.Position, rotation = engineUpgrade.Rotation, scale = engineUpgrade.Scale };
-        GameObject myKart = VehicleFactory.CreateKartFromParts(myParent, chassisPart, wheelFrontPart, wheelRearPart, enginePart, defaultSetupName, defaultEngineSetupName, enginePower, wheelGrip, chassisUpgradeVal, useDynamics, overrideDynamics, overrideSimple);
+        GameObject myKart = VehicleFactory.CreateKartFromParts(parent, chassisPart, wheelFrontPart, wheelRearPart, enginePart, defaultSetupName, defaultEngineSetupName, enginePower, wheelGrip, chassisUpgradeVal, useDynamics, overrideDynamics, overrideSimple);
 
         if (setupObj != null)
         {

@@ -23,8 +23,7 @@ public static class VideoAds
 
         if (Advertisement.isSupported)
         {
-			string gameId = string.Empty;
-			gameId = "YOUR_UNITY_ADS_GAME_ID";
+			string gameId = "YOUR_UNITY_ADS_GAME_ID";
 			
             Advertisement.Initialize(gameId, false);
         }

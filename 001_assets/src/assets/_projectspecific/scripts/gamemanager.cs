@@ -254,8 +254,7 @@ public class GameManager : MonoBehaviour
 	{
 		int index = ItemDatabase.Instance.drivers.IndexOf(driverData);
 
-        DriverLives driverLives = playerSettings.driverLives[index];
-        return driverLives;
+        return playerSettings.driverLives[index];
 	}
 
     // A nicer-looking transition between audio silence and full volume
@@ -295,9 +294,7 @@ public class GameManager : MonoBehaviour
     {
 		AudioListener.volume = 0.0f;
 		
-        string loadedLevel = Application.loadedLevelName;
-		
-		switch (loadedLevel)
+		switch (Application.loadedLevelName)
 		{
 		case MENU_SCENE_NAME:
 			state = State.Menu;

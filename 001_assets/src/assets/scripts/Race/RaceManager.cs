@@ -438,14 +438,12 @@ public class RaceManager : MonoBehaviour {
 
 	public static float GetDriveForceFromAIDifficulty(float opponentDifficulty, float baseDriveForce)
     {
-        float driveForce = baseDriveForce * (0.6f + 0.4f * (opponentDifficulty / 100.0f));
-        return driveForce;
+        return baseDriveForce * (0.6f + 0.4f * (opponentDifficulty / 100.0f));
     }
 
     public static float GetAIDifficultyFromDriveForce(float opponentHP, float baseDriveForce)
     {
-        float driveForce = (opponentHP / baseDriveForce - 0.6f) / 0.4f * 100.0f;
-        return driveForce;
+        return (opponentHP / baseDriveForce - 0.6f) / 0.4f * 100.0f;
     }
 
 	public bool SetupRaceSceneOnLevelLoad { get; set; }
@@ -484,7 +482,7 @@ public class RaceManager : MonoBehaviour {
 		}
 
 		// Generate the track edges for show. 
-		var skirt = trackObject.EnsureComponent<RaceTrack.TrackEdgeSkirt>();
+		trackObject.EnsureComponent<RaceTrack.TrackEdgeSkirt>();
 		foreach (var et in trackObject.GetComponentsInChildren<RaceTrack.ITrackEditorUpdatable>())
 		{
 			et.OnGenerateMesh(round.environment);

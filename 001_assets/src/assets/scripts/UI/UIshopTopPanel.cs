@@ -22,8 +22,7 @@ public class UIshopTopPanel : UIsingletonAccess
                 nextKartGenBtn.isEnabled = false;
                 prevKartGenBtn.isEnabled = false;
 
-                string driverName = shop.DisplayedDriver.displayName;
-                heading = driverName;
+                heading = shop.DisplayedDriver.displayName;
                 subheading = string.Empty;
             break;
 

@@ -17,8 +17,7 @@ public class UIBoostersController : MonoBehaviour {
 
 	public void Init() {
 		foreach(UIboosterWidgetTemplate widg in widgets) {
-			Booster booster = ItemDatabase.Instance.boosters[widg.databaseId];
-			widg.controller.booster = booster;
+			widg.controller.booster = ItemDatabase.Instance.boosters[widg.databaseId];
 		}
 	}
 
