@@ -26,12 +26,12 @@ public class UILevelMapDriverRTT : MonoBehaviour
 
 	GameObject SpawnDriver(DriverData driver, Transform pos, float animSpeed, float startTime)
 	{
-		GameObject vehiclePreview = VehicleFactory.CreateDriverFromPrefab(driver, pos);
-		vehiclePreview.transform.localPosition = Vector3.zero;
-		vehiclePreview.transform.localRotation = Quaternion.identity;
-		vehiclePreview.transform.localScale = Vector3.one;
+		GameObject driverPreview = VehicleFactory.CreateDriverFromPrefab(driver, pos);
+		driverPreview.transform.localPosition = Vector3.zero;
+		driverPreview.transform.localRotation = Quaternion.identity;
+		driverPreview.transform.localScale = Vector3.one;
 		
-		Animation driverAnimationComponent = vehiclePreview.GetComponentInChildren<Animation>();
+		Animation driverAnimationComponent = driverPreview.GetComponentInChildren<Animation>();
 		
 		driverAnimationComponent.Play("Idle");
 		driverAnimationComponent["Idle"].normalizedTime = startTime;
@@ -39,6 +39,6 @@ public class UILevelMapDriverRTT : MonoBehaviour
 		foreach (AnimationState state in driverAnimationComponent)
 			state.speed = animSpeed;
 		
-		return vehiclePreview;
+		return driverPreview;
 	}
 }

@@ -452,9 +452,9 @@ public class UIMultiplayerMenu : Photon.MonoBehaviour
 
         float emoteTime = 2.0f;
         
-        bool emote = string.IsNullOrEmpty(emoteName) && !string.IsNullOrEmpty(emoteSpeechMessage);
+        bool speechOnly = string.IsNullOrEmpty(emoteName) && !string.IsNullOrEmpty(emoteSpeechMessage);
         
-        if (emote || lobbyScene.GetDriver(localDriverIndex).PlayEmote(emoteName, out emoteTime))
+        if (speechOnly || lobbyScene.GetDriver(localDriverIndex).PlayEmote(emoteName, out emoteTime))
         {
             emoteMenu.Invoke("EnableOptions", emoteTime);
             photonView.RPC("OnRemoteEmote", PhotonTargets.Others, localDriverIndex, emoteName, emoteSpeechMessage);

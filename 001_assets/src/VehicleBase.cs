@@ -101,13 +101,13 @@ public class VehicleBase : MonoBehaviour, RaceTrack.ITrackCollidable, ICameraTar
 		{
 			// During basic collision checks, any vehicles within small region will trigger a collision.
 			// a: Get any dynamic objects within a tiny region near the vehicle
-			RaceTrack.IDynamicTrackObject @this = gameObject.GetInterface<RaceTrack.IDynamicTrackObject>();
+			RaceTrack.IDynamicTrackObject self = gameObject.GetInterface<RaceTrack.IDynamicTrackObject>();
 			RaceTrack.IDynamicTrackObject[] others = RaceTrack.RaceTrack.Instance.GetVehiclesWithinRegion(RaceLogic.SplineTime);
 
 			// b: if that list length > 0, we're possibly colliding with an item.
 			foreach (RaceTrack.IDynamicTrackObject other in others)
 			{
-				if (other != @this && Vector3.Distance(transform.position, other.Position) < 2f)
+				if (other != self && Vector3.Distance(transform.position, other.Position) < 2f)
 				{
 					// Collision occurred, call proper collision handlers.
 					OnCollideWithVehicle(other.Transform.GetComponent<VehicleBase>());

@@ -263,8 +263,8 @@ public class VehicleFactory
 
         GameObject wheelObj;
 
-        float height1 = 0;
-        float height2 = 0;
+        float frontWheelOffset = 0;
+        float rearWheelOffset = 0;
         float minHeight = 0.148f;
 
         //Fix odd mesh sizes
@@ -283,7 +283,7 @@ public class VehicleFactory
 
                 Vector3 wheelScale = Vector3.Scale(wheelObj.transform.localScale, wheelFront.scale);
                 wheelObj.transform.localScale = wheelScale;
-                VehicleWheelModel.CalculateWheelPropertiesFromMesh(wheelObj.transform, out properties.frontTyreDiameter, out properties.frontTyreWidth, out height1, false);
+                VehicleWheelModel.CalculateWheelPropertiesFromMesh(wheelObj.transform, out properties.frontTyreDiameter, out properties.frontTyreWidth, out frontWheelOffset, false);
 
                 wheelObjects[1].localPosition += Vector3.up * ((properties.frontTyreDiameter / 2) - minHeight + wheelFront.position.y);
                 wheelObjects[1].localPosition += wheelObjects[1].right * wheelFront.position.x;
@@ -311,7 +311,7 @@ public class VehicleFactory
 
                 Vector3 wheelScale = Vector3.Scale(wheelObj.transform.localScale, wheelRear.scale);
                 wheelObj.transform.localScale = wheelScale;
-                VehicleWheelModel.CalculateWheelPropertiesFromMesh(wheelObj.transform, out properties.rearTyreDiameter, out properties.rearTyreWidth, out height2, false);
+                VehicleWheelModel.CalculateWheelPropertiesFromMesh(wheelObj.transform, out properties.rearTyreDiameter, out properties.rearTyreWidth, out rearWheelOffset, false);
 
                 wheelObjects[3].localPosition += Vector3.up * ((properties.rearTyreDiameter / 2) - minHeight + wheelRear.position.y);
                 wheelObjects[3].localPosition += wheelObjects[3].right * wheelRear.position.x;
@@ -332,8 +332,8 @@ public class VehicleFactory
             }
 
             properties.wheelbase = Vector3.Distance(wheelObjects[0].position, wheelObjects[2].position);
-            properties.frontTrack = Vector3.Distance(wheelObjects[0].position, wheelObjects[1].position) + (height1 * 2);
-            properties.rearTrack = Vector3.Distance(wheelObjects[2].position, wheelObjects[3].position) + (height2 * 2);
+            properties.frontTrack = Vector3.Distance(wheelObjects[0].position, wheelObjects[1].position) + (frontWheelOffset * 2);
+            properties.rearTrack = Vector3.Distance(wheelObjects[2].position, wheelObjects[3].position) + (rearWheelOffset * 2);
         }
         catch (Exception e)
         {

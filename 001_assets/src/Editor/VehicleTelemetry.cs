@@ -136,7 +136,7 @@ public class VehicleTelemetry : MonoBehaviour {
 		float mpsSpeed = sourceVehicle.Speed;
 		float kphSpeed = mpsSpeed * 3.6f;
 
-		int graphSize = 128;
+		int graphLeft = 128;
 
 		GUILayout.Label("RPM: " + sourceVehicle.RPM);
 		GUILayout.Label("Speed  (MS): " + Mathf.RoundToInt(mpsSpeed));
@@ -144,10 +144,10 @@ public class VehicleTelemetry : MonoBehaviour {
 		GUILayout.Label("Drag Multi : " + Mathf.RoundToInt(sourceVehicle.TrackCollider.trackSurface.dragMultiplier));
 		
 		//display acceleration gfx
-		Rect labelRect = new Rect(graphSize, 10, 100, 18);
+		Rect labelRect = new Rect(graphLeft, 10, 100, 18);
 		GUI.Label(labelRect, "Acceleration");
 		
-		Rect graphRect = new Rect(graphSize, labelRect.yMax, VehicleTelemetry.graphSize, VehicleTelemetry.graphSize);
+		Rect graphRect = new Rect(graphLeft, labelRect.yMax, VehicleTelemetry.graphSize, VehicleTelemetry.graphSize);
 		GUI.Box(graphRect, string.Empty);
 
 		float ax = sourceVehicle.lastAcceleration.x / 1;
@@ -156,7 +156,7 @@ public class VehicleTelemetry : MonoBehaviour {
 		ax = Mathf.Clamp(ax, -1f , 1f);
 		az = Mathf.Clamp(az, -1f, 1f);
 
-		Rect r = new Rect(graphSize + VehicleTelemetry.graphSize/2 + ax * VehicleTelemetry.graphSize/2 - 2, graphRect.yMin + VehicleTelemetry.graphSize/2 + az * (VehicleTelemetry.graphSize/2) - 2, 4, 4);
+		Rect r = new Rect(graphLeft + VehicleTelemetry.graphSize/2 + ax * VehicleTelemetry.graphSize/2 - 2, graphRect.yMin + VehicleTelemetry.graphSize/2 + az * (VehicleTelemetry.graphSize/2) - 2, 4, 4);
 		GUI.DrawTexture(r, uiVertical);
 	}
 }

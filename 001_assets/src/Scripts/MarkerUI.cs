@@ -54,24 +54,24 @@ public class MarkerUI : MonoBehaviour
 		}
 
 		var marker = GameObject.Instantiate(markerTemplate);
-		var misc = marker.GetComponent<MarkerUI>();
+		var markerUI = marker.GetComponent<MarkerUI>();
 		
 		marker.transform.parent = parent;
 		marker.transform.localScale = Vector3.one;
 		marker.transform.localPosition = Vector3.zero;
-		misc.Initialise(name, helmetIcon, portraitTexture, sceneCamera);
+		markerUI.Initialise(name, helmetIcon, portraitTexture, sceneCamera);
 		
 		if (target != null)
 		{
 			var go = target.GetComponentInChildren<Renderer>().gameObject;
 			var targetComp = go.AddComponent<MarkerTarget>();
-			targetComp.Initialise(misc, sceneCamera);
-			misc.Target = targetComp;
+			targetComp.Initialise(markerUI, sceneCamera);
+			markerUI.Target = targetComp;
 		}
 
-		MarkerManager.AllMarkers.Add(misc);
+		MarkerManager.AllMarkers.Add(markerUI);
 
-		return misc;
+		return markerUI;
 	}
 
 	public static void CreateMarkerFromGameCenter(PlayerInfo player, int labelIndex, Transform target, Transform parent, Camera sceneCamera, Action<MarkerUI, int> OnComplete)

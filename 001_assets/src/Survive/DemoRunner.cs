@@ -188,19 +188,19 @@ public class DemoRunner : MonoBehaviour
     void CreateCamera()
     {
         // Create a racing camera from the resource
-        var cameraGameObject = ChaseCam.CreateFromResource(vehicleGameObject.GetInterfaceInChildren<ICameraTarget>());
+        var chaseCam = ChaseCam.CreateFromResource(vehicleGameObject.GetInterfaceInChildren<ICameraTarget>());
 
-        var camera = cameraGameObject.GetComponent<Camera>();
+        var camera = chaseCam.GetComponent<Camera>();
         camera.cullingMask = 1 << gameObject.layer;
         camera.depth = 0;
-        cameraGameObject.transform.SetParent(transform);
+        chaseCam.transform.SetParent(transform);
 
-        CinematicCamera chaseCam = cameraGameObject.gameObject.EnsureComponent<CinematicCamera>();
-        chaseCam.updateType = ChaseCam.UpdateType.Update;
-        chaseCam.target = cameraGameObject.target;
-        chaseCam.TransitionTo(chaseCam.DemoChase);
+        CinematicCamera cinematicCamera = chaseCam.gameObject.EnsureComponent<CinematicCamera>();
+        cinematicCamera.updateType = ChaseCam.UpdateType.Update;
+        cinematicCamera.target = chaseCam.target;
+        cinematicCamera.TransitionTo(cinematicCamera.DemoChase);
 
-        this.cameraGameObject = chaseCam.gameObject;
+        this.cameraGameObject = cinematicCamera.gameObject;
 
         PassiveAudioListener listener = this.cameraGameObject.AddComponent<PassiveAudioListener>();
         listener.SetObserver(this.cameraGameObject.transform);

@@ -57,11 +57,11 @@ public class MiniMapHUD : MonoBehaviour
         {
             if (!racerSprites.ContainsKey(racer))
             {
-                var scale = 0f;
+                var markerScale = 0f;
                 if (racer.IsLocalHuman())
-                    scale = markerScalePlayer;
+                    markerScale = markerScalePlayer;
                 else
-                    scale = markerScaleOpponent;
+                    markerScale = markerScaleOpponent;
 
                 var sprite = racer.IsLocalHuman() ? overrideSpritePlayer : overrideSpriteOpponent;
                 if (sprite == null)
@@ -74,7 +74,7 @@ public class MiniMapHUD : MonoBehaviour
                 
                 var ui = obj.GetComponent<UI2DSprite>();
                 ui.pivot = UIWidget.Pivot.Center;
-                ui.transform.localScale = new Vector3(scale, scale, 1);
+                ui.transform.localScale = new Vector3(markerScale, markerScale, 1);
                 ui.depth = targetUISprite.depth + 1;
                 ui.sprite2D = sprite;
                 racerSprites.Add(racer, ui);

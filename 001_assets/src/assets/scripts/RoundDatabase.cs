@@ -172,9 +172,9 @@ public class RoundDatabase : MonoBehaviour
             {
                 int coins = 0;
 
-                TrackItemManager trackItems = RaceTrack.Instance.gameObject.GetComponent<TrackItemManager>();
+                TrackItemManager trackItemManager = RaceTrack.Instance.gameObject.GetComponent<TrackItemManager>();
 
-                foreach (TrackItemManager.ItemBucket itemBucket in trackItems.trackItems.trackItems)
+                foreach (TrackItemManager.ItemBucket itemBucket in trackItemManager.trackItems.trackItems)
                 {
                     foreach (TrackItemInfo itemInfo in itemBucket.trackItems)
                     {
@@ -185,7 +185,7 @@ public class RoundDatabase : MonoBehaviour
                     }
                 }
 
-                foreach (TrackItemManager.ItemBucket itemBucket in trackItems.RoundItems.trackItems)
+                foreach (TrackItemManager.ItemBucket itemBucket in trackItemManager.RoundItems.trackItems)
                 {
                     foreach (TrackItemInfo itemInfo in itemBucket.trackItems)
                     {
@@ -405,13 +405,13 @@ public class RoundDatabase : MonoBehaviour
 
     public int GetBaseRoundIndexForGroup(int groupIndex)
     {
-        int num = 0;
+        int baseIndex = 0;
         for (int i=0; i < groupIndex && i < roundGroups.Count; i++)
         {
-            num += roundGroups[i].rounds.Count;
+            baseIndex += roundGroups[i].rounds.Count;
         }
 
-        return num;
+        return baseIndex;
     }
 
     public int GetOverallRoundIndex(Round round)

@@ -27,21 +27,21 @@ public class UIRewardView : MonoBehaviour {
 	public void Open (Reward.Requirements achievement) {
 	
 		//Find time elapsed since last view
-		double hoursSinceLastAdView = GetTimeSinceLastAdView().TotalSeconds;
+		double secondsSinceLastAdView = GetTimeSinceLastAdView().TotalSeconds;
 		
 		// set to test val if set;
 		if (testMinutesSinceLastReward > 0)
 		{
-			hoursSinceLastAdView = testMinutesSinceLastReward * 60;
+			secondsSinceLastAdView = testMinutesSinceLastReward * 60;
 		}
 		
-		Debug.Log ("Minutes since last reward: " + (hoursSinceLastAdView/60));
+		Debug.Log ("Minutes since last reward: " + (secondsSinceLastAdView/60));
 
 		// Is video ready?
 		bool videoReady = VideoAds.isReady;
 			
 		//Get that reward.
-		currentReward = database.FindBestReward(hoursSinceLastAdView, location, achievement, videoReady);
+		currentReward = database.FindBestReward(secondsSinceLastAdView, location, achievement, videoReady);
 		
 		if (currentReward == null)
 		{

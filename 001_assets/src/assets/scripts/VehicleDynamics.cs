@@ -95,11 +95,11 @@ public class VehicleDynamics : VehicleBase {
 
 	public Vector3 AverageGroundNormal {
 		get {
-			Vector3 split = Vector3.zero;
+			Vector3 normalSum = Vector3.zero;
 			foreach (VehicleWheel wheel in wheels) {
-				split += wheel.LastGroundNormal;
+				normalSum += wheel.LastGroundNormal;
 			}
-			return split / wheels.Length;
+			return normalSum / wheels.Length;
 		}
 	}
 

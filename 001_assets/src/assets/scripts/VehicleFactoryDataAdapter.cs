@@ -147,9 +147,9 @@ public class VehicleFactoryDataAdapter
         var generations = ItemDatabase.Instance.kartGenerations;
         int generationCount = generations.Count;
         var lastGeneration = generations[generationCount - 1];
-        int karts = lastGeneration.karts.Count - 1;
+        int lastKartIndex = lastGeneration.karts.Count - 1;
         KartData startKart = generations[0].karts[0];
-        KartData perfectKart = lastGeneration.karts[karts];
+        KartData perfectKart = lastGeneration.karts[lastKartIndex];
 
         float startEngineValue = startKart.upgrades[0].perPipOffsets[0].setting;
         float endEngineValue = perfectKart.upgrades[0].perPipOffsets[3].setting;
@@ -161,8 +161,8 @@ public class VehicleFactoryDataAdapter
         //Multiplayer max power/grip/drag
         float maxEnginePower = 40f;
         float maxGripPower = 375f;
-        float minChassisDrag = 20;
-        float minChassisDragRange = 3;
+        float gripPowerRange = 20;
+        float enginePowerRange = 3;
 
         float maxDrag = 6f;
         float maxDragRange = 2f;
@@ -170,11 +170,11 @@ public class VehicleFactoryDataAdapter
         //convert upgrade level to power effect
         //	engine
         float enginePowerLevel = (engine - startEngineValue) / (endEngineValue - startEngineValue);
-        engine = maxEnginePower + (enginePowerLevel * minChassisDragRange);
+        engine = maxEnginePower + (enginePowerLevel * enginePowerRange);
 
         //	wheel grip
         float gripPowerLevel = (grip - startGripValue) / (endGripValue - startGripValue);
-        grip = maxGripPower + (gripPowerLevel * minChassisDrag);
+        grip = maxGripPower + (gripPowerLevel * gripPowerRange);
 
         //	chassis drag
         float dragLevel = (chassis - startChassisValue) / (startChassisValue - endChassisValue);

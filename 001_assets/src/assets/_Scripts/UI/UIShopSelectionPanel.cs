@@ -102,19 +102,19 @@ public class UIShopSelectionPanel : UIsingletonAccess {
 					
 	
 	string GetUnavailableBtnTxt() {
-		string _cost = GameManager.Instance.roundPrefix + " ";
+		string roundText = GameManager.Instance.roundPrefix + " ";
 		switch (shop.mode) {
 		case UIShopMenu.MenuType.Drivers:
-			_cost += shop.DisplayedDriver.roundRequired.ToString();
+			roundText += shop.DisplayedDriver.roundRequired.ToString();
 			break;
 		case UIShopMenu.MenuType.Karts:
-			_cost += shop.DisplayedKart.roundRequired.ToString();
+			roundText += shop.DisplayedKart.roundRequired.ToString();
 			break;
 		case UIShopMenu.MenuType.Customize:
-			_cost += shop.DisplayedCosmetic.roundRequired.ToString();
+			roundText += shop.DisplayedCosmetic.roundRequired.ToString();
 			break;
 		}
-		return _cost;
+		return roundText;
 	}
 	
 	public void Refresh() {

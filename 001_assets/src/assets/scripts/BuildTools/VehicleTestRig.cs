@@ -215,9 +215,9 @@ public class VehicleTestRig : MonoBehaviour, IVehicleAnimatable
         GUILayout.BeginVertical();
         GUILayout.Label(title);
         selection = GUILayout.SelectionGrid(selection, allOptions, 1);
-        string chassisName = allOptions[selection];
+        string selectedName = allOptions[selection];
         GUILayout.EndVertical();
-        return chassisName;
+        return selectedName;
     }
 
     static void DrawVerticalEnumSelector<T>(string title, ref T selection) where T : struct, System.IConvertible

@@ -166,7 +166,7 @@ public class RaceManager : MonoBehaviour {
 		IsMultiplayer = false;
 
 		List<Racer> cars = new List<Racer>();
-		int membership = 0;
+		int aiDriverIndex = 0;
 
 		playerStartIndex = Mathf.Clamp(playerStartIndex, 0, numVehicles - 1);
 		for (int i = 0; i < numVehicles; i++)
@@ -183,7 +183,7 @@ public class RaceManager : MonoBehaviour {
 			}
 			else
 			{
-				var ai = aiDrivers[membership];
+				var ai = aiDrivers[aiDriverIndex];
 				var k = aiKart.Clone();
 
 				if (!string.IsNullOrEmpty(ai.aiChassisColorName))
@@ -212,9 +212,9 @@ public class RaceManager : MonoBehaviour {
 						DriverData = ai,
 						controlType = Racer.ControlType.AI,
 					});
-				membership++;
-				if (membership >= aiDrivers.Length)
-					membership = 0;
+				aiDriverIndex++;
+				if (aiDriverIndex >= aiDrivers.Length)
+					aiDriverIndex = 0;
 			}
 		}
 		this.Racers = cars;
@@ -441,9 +441,9 @@ public class RaceManager : MonoBehaviour {
         return baseDriveForce * (0.6f + 0.4f * (opponentDifficulty / 100.0f));
     }
 
-    public static float GetAIDifficultyFromDriveForce(float opponentHP, float baseDriveForce)
+    public static float GetAIDifficultyFromDriveForce(float opponentDriveForce, float baseDriveForce)
     {
-        return (opponentHP / baseDriveForce - 0.6f) / 0.4f * 100.0f;
+        return (opponentDriveForce / baseDriveForce - 0.6f) / 0.4f * 100.0f;
     }
 
 	public bool SetupRaceSceneOnLevelLoad { get; set; }
@@ -652,13 +652,13 @@ public class RaceManager : MonoBehaviour {
 			break;
 		}
 		case RoundDatabase.Round.Mode.BeatTheClock:
-			float total_time2 = round.countDownTime - player.TotalRaceTime;
-				Debug.Log("totalTime = " + total_time2);
-				total_time2 = (float)Math.Round(total_time2, 2);
-				Debug.Log("after proc totalTime = " + total_time2);
+			float remaining_time = round.countDownTime - player.TotalRaceTime;
+				Debug.Log("totalTime = " + remaining_time);
+				remaining_time = (float)Math.Round(remaining_time, 2);
+				Debug.Log("after proc totalTime = " + remaining_time);
 			for (int s = 0; s < 3; ++s)
 			{
-				if (total_time2 >= round.starObjectives[s])
+				if (remaining_time >= round.starObjectives[s])
 				{
 					stars = s + 1;
 				}
@@ -1026,9 +1026,9 @@ public class RaceManager : MonoBehaviour {
 		{
 
 				bool is_win = LocalPlayer.RacePosition == 1;
-				bool multiplayer = currentRoundInfo.numberOfOpponents > 0;
+				bool hasOpponents = currentRoundInfo.numberOfOpponents > 0;
 
-				if (is_win && multiplayer) {
+				if (is_win && hasOpponents) {
 					if (Tutorial.active == false ) {
 						GameManager.Instance.playerSettings.singleplayer1stPlaceCount ++;
 					}

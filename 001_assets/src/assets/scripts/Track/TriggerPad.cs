@@ -5,21 +5,21 @@ public class TriggerPad : TrackItem
 {
 	public string powerupType;
 
-	private float lastContact;
+	private float contactCooldown;
 	public float contactTimeout = 1.0f;
 
 	protected override void Awake ()
 	{
-		lastContact = 0;
+		contactCooldown = 0;
 
 		base.Awake();
 	}
 
 	protected void Update()
 	{
-		if (lastContact > 0)
+		if (contactCooldown > 0)
 		{
-			lastContact -= RaceManager.DeltaTime;
+			contactCooldown -= RaceManager.DeltaTime;
 		}
 		foreach (VehicleBase vehicle in PowerupManager.Instance.GetAllVehicles(null))
 		{
@@ -30,14 +30,14 @@ public class TriggerPad : TrackItem
 
 	public override bool OnCollideWithVehicle(ITrackCollidable vehicle)
 	{
-		if (lastContact > 0)
+		if (contactCooldown > 0)
 		{
 			// keep pushing back the timeout so we dont retrigger the pad
-			lastContact = contactTimeout;
+			contactCooldown = contactTimeout;
 			return false;
 		}
 		// first point of contact, set this and run around as normal
-		lastContact = contactTimeout;
+		contactCooldown = contactTimeout;
 
 		if (!string.IsNullOrEmpty(powerupType))
 		{

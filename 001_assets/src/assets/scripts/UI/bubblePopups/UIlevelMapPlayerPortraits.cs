@@ -53,9 +53,9 @@ public class UIlevelMapPlayerPortraits : MonoBehaviour {
 		}
 	}
 
-	public void HideFriendPortraitOnRound (int num) {
+	public void HideFriendPortraitOnRound (int roundNumber) {
 		foreach (UIplayerPortrait portrait in portraits) {
-			bool shoudHidePortrait = (portrait.currentRound == num);
+			bool shoudHidePortrait = (portrait.currentRound == roundNumber);
 			portrait.gameObject.SetActive(!shoudHidePortrait);
 		}
 	}

@@ -123,8 +123,8 @@ public class UICurrencyDisplay : UItransition {
         PulseLabel(type);
         AudioController.Play(currencies[(int)type].soundName);
 
-		float framerate = (game.playerSettings.GetCurrencyAmount(type) - from) / 80f;
-        int perFrame = Mathf.RoundToInt(Mathf.Clamp(framerate, 1, float.PositiveInfinity));
+		float amountPerFrame = (game.playerSettings.GetCurrencyAmount(type) - from) / 80f;
+        int perFrame = Mathf.RoundToInt(Mathf.Clamp(amountPerFrame, 1, float.PositiveInfinity));
         
         while (from < game.playerSettings.GetCurrencyAmount(type)) {
             from += perFrame;
