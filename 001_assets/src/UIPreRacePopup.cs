@@ -77,8 +77,8 @@ public class UIPreRacePopup : MonoBehaviour
         }
 
 
-        _objectives[5].label.text = "1st!";
-        _objectives[5].container.SetActive(true);
+        _objectives[(int) RoundDatabase.Round.Mode.Multiplayer].label.text = "1st!";
+        _objectives[(int) RoundDatabase.Round.Mode.Multiplayer].container.SetActive(true);
     }
 
     private string GetObjectiveText(RoundDatabase.Round round)

@@ -139,8 +139,8 @@ public class VehicleDynamics : VehicleBase {
 		// skid sound only if going fast enough
 		if (engine.engineSound != null) {
 			// attach skid sound to one of the back wheels
-			var leftWheel = wheels[2];
-			var rightWheel = wheels[3];
+			var leftWheel = wheels[(int)WheelIndex.RearLeft];
+			var rightWheel = wheels[(int)WheelIndex.RearRight];
 
 			if (rigidBody.velocity.magnitude > 2 && IsOnGround()) {
 				engine.engineSound.Skid = (leftWheel.SmoothedTotalSlip + rightWheel.SmoothedTotalSlip) / 1.5f;
@@ -149,15 +149,15 @@ public class VehicleDynamics : VehicleBase {
 			}
 		}
 
-		wheels[2].UpdateSkidEmitter();
-		wheels[3].UpdateSkidEmitter();
+		wheels[(int)WheelIndex.RearLeft].UpdateSkidEmitter();
+		wheels[(int)WheelIndex.RearRight].UpdateSkidEmitter();
 
 		base.Update();
 	}
 
 	public override void ReDrop(Vector3 pos, Vector3 forward) {
-		var leftWheel = wheels[2];
-		var rightWheel = wheels[3];
+		var leftWheel = wheels[(int)WheelIndex.RearLeft];
+		var rightWheel = wheels[(int)WheelIndex.RearRight];
 		rigidBody.MovePosition(pos);
 		transform.forward = forward;
 		leftWheel.AngularVelocity = 0;
@@ -382,7 +382,7 @@ public class VehicleDynamics : VehicleBase {
 		float frontTrack = properties.frontTrack / 2;
 		float rearTrack = properties.rearTrack / 2;
 
-		wheels = new VehicleWheel[4];
+		wheels = new VehicleWheel[(int)WheelIndex.Count];
 
 		wheels[(int)WheelIndex.FrontLeft] = new VehicleWheel(
 			transform, rigidBody, 
