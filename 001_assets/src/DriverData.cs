@@ -8,8 +8,8 @@ using UnityEngine.Serialization;
 [Serializable]
 public class DriverData : ShopItem
 {
-    private const float maxRegenSeconds = (1000);
-    private const float regenSecondDecreasePerFitnessPoint = (8);
+    private const float maxRegenSeconds = 1000;
+    private const float regenSecondDecreasePerFitnessPoint = 8;
     private const float startingBoostIncreasePerFitnessPoint = 0.8f;
 
     public enum Nationality

@@ -253,7 +253,7 @@ public class EngineSoundSystem : MonoBehaviour
 	{
 		// Get local values
 		float localRPM = fSimulatedRPM;
-		float localBlend = (Mathf.Clamp((m_fOffOnBlend / 2f) + 0.5f, 0f, 1f));
+		float localBlend = Mathf.Clamp((m_fOffOnBlend / 2f) + 0.5f, 0f, 1f);
 		float localVolume = engineVolume;
 
 		// Update each block of audio with its new filter properties
@@ -270,7 +270,7 @@ public class EngineSoundSystem : MonoBehaviour
 
 		if (audioSourceSkid != null)
 		{
-			audioSourceSkid.volume = (normalisedSkid * engineVolume);
+			audioSourceSkid.volume = normalisedSkid * engineVolume;
 		}
 
 		// Continue timeout, which prevents pop-firing each frame at the rev limiter

@@ -282,7 +282,7 @@ public class UILevelMapController : UIsingletonAccess
 	void PlayerPortraitMoveTo(Transform portrait, Transform target, Action<AbstractGoTween> onComplete)
 	{
 		Go.killAllTweensWithTarget(portrait);
-		Vector3 target_localPos = base.transform.InverseTransformPoint(target.position);
+		Vector3 target_localPos = transform.InverseTransformPoint(target.position);
 		
 		Go.to( portrait, 2f, 
 		      new GoTweenConfig()

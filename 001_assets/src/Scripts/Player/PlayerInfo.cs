@@ -83,25 +83,25 @@ public class PlayerInfo
             switch (item.Key as string)
             {
                 case "PN":
-                    name = (item.Value as string);
+                    name = item.Value as string;
                     break;
                 case "SC":
-                    selectedKartKey = (item.Value as string);
+                    selectedKartKey = item.Value as string;
                     break;
                 case "SD":
-                    selectedDriverKey = (item.Value as string);
+                    selectedDriverKey = item.Value as string;
                     break;
                 case "KC":
-                    kartCosmetics = (item.Value as string);
+                    kartCosmetics = item.Value as string;
                     break;
                 case "DC":
-                    driverCosmetics = (item.Value as string);
+                    driverCosmetics = item.Value as string;
                     break;
                 case "RN":
                     driverRaceNumber = (int)item.Value;
                     break;
                 case "GC":
-                    gameCenterID = (item.Value as string);
+                    gameCenterID = item.Value as string;
                     break;
             }
         }

@@ -62,7 +62,7 @@ public class PlayerSettings : PlayerInfo
         {
             if (this._playerPortrait == null)
             {
-                this._playerPortrait = (Resources.Load<Texture2D>("default player portrait"));
+                this._playerPortrait = Resources.Load<Texture2D>("default player portrait");
             }
             return this._playerPortrait;
         }

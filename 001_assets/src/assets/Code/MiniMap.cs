@@ -108,7 +108,7 @@ public class MiniMap : MonoBehaviour
         {
             var t = trackSpline.Interpolate(i);
             vertices.Add((t.pos * scale) + t.right * (-width / 2));
-            vertices.Add((t.pos * scale) + t.right * ((width / 2)));
+            vertices.Add((t.pos * scale) + t.right * (width / 2));
 
             uvs.Add(new Vector2(0.5f, 0));
             uvs.Add(new Vector2(0.5f, 1));

@@ -246,7 +246,7 @@ public class VehicleDynamics : VehicleBase {
 			wheels[(int)WheelIndex.RearRight].ApplyTyreForces(0, torque/2, gLoading, frictionMultiplier, deltaTime);
 
 			if (magicSteeringForce > 0) {
-				rigidBody.AddTorque(0, (GetSteeringAngle()) * magicSteeringForce, 0);
+				rigidBody.AddTorque(0, GetSteeringAngle() * magicSteeringForce, 0);
 			}
 
 			if (Speed > 3 && antiSpinMax > 0) {
@@ -453,7 +453,7 @@ public class VehicleDynamics : VehicleBase {
 
 		float impact = (orientation > 0) ? 
 			100 + ((1-orientation) * 500) :
-			100 + ((orientation) * -500);
+			100 + (orientation * -500);
 
 		float scrapeshake = 80;
 

@@ -56,7 +56,6 @@ public class Tutorial : MonoBehaviour
     public void Init()
     {
 		Step step = steps[0];
-		step = steps[0];
 		
 		step.avatarPopup.text = "HEY CADET! YOU NEW? \n I'M SAM, RACE MANAGER WITH TEAM TALSAVIO. \n\n TAP TO CONTINUE";
 		step.OnComplete = delegate() {

@@ -179,7 +179,7 @@ public class UISocialSidebar : MonoBehaviour {
 	private UIsocialSidebarItem SpawnItem(int i) {
 		GameObject go = Instantiate(prefab);
 		go.transform.parent = gameObject.transform;
-		go.transform.localScale = Vector3.one * 1;
+		go.transform.localScale = Vector3.one;
 		go.transform.localRotation = Quaternion.identity;
 		
 		float yPos = -i * spacing;

@@ -45,7 +45,7 @@ public class UIRaceLoadingScreen : MonoBehaviour
 			RoundDatabase.Round round = GameManager.Instance.playerSettings.currentRound;
 			headingLabel.text = "Multiplayer";
 			raceDescriptionLabel.text = "";
-			raceNameLabel.text = round.track.name.ToString().ToUpper() + " TRACK";
+			raceNameLabel.text = round.track.name.ToUpper() + " TRACK";
 			UImanager.Instance.modeMenu.preRace.RefreshObjectivesMultiplayer(objectives);
 			GenerateMiniMap();
 		}
@@ -54,7 +54,7 @@ public class UIRaceLoadingScreen : MonoBehaviour
 			RoundDatabase.Round round = GameManager.Instance.playerSettings.currentRound;
 			headingLabel.text = GameManager.Instance.roundPrefix + " " + round.roundNumber;
 			raceDescriptionLabel.text = round.GetDescriptionText();
-			raceNameLabel.text = round.track.name.ToString().ToUpper() + " TRACK";
+			raceNameLabel.text = round.track.name.ToUpper() + " TRACK";
 			UImanager.Instance.modeMenu.preRace.RefreshObjectives(objectives, round);
 			GenerateMiniMap();
 		}

@@ -35,7 +35,7 @@ public class UIlevelMapPlayerPortraits : MonoBehaviour {
 	private UIplayerPortrait SpawnPortrait() {
 		GameObject portraitObj = Instantiate(prefab);
 		portraitObj.transform.parent = this.gameObject.transform;
-		portraitObj.transform.localScale = Vector3.one * 1;
+		portraitObj.transform.localScale = Vector3.one;
 		portraitObj.transform.localRotation = Quaternion.identity;
 
 		return portraitObj.GetComponent<UIplayerPortrait>();

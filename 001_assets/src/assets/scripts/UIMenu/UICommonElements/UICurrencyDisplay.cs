@@ -168,7 +168,7 @@ public class UICurrencyDisplay : UItransition {
         flyingIcon.parent = flyingCurrencyContainer;
         flyingIcon.GetComponent<UI2DSprite>().ParentHasChanged();
         flyingIcon.position = startPos;
-        flyingIcon.localScale = Vector3.one * 1f;
+        flyingIcon.localScale = Vector3.one;
         
         // tween it
         Go.to(flyingIcon, 0.5f, new GoTweenConfig().scale(1)
