@@ -45,7 +45,7 @@ namespace BrameRel.RaceTrack
 			if (prefab == null) return null;
 
 			// instantiate
-			GameObject item = UnityEngine.Object.Instantiate(prefab) as GameObject;
+			GameObject item = UnityEngine.Object.Instantiate(prefab);
 			item.transform.parent = parent;
 			TrackItem = item.EnsureComponent<TrackItem>();
 			TrackItem.name = prefab.name;

@@ -23,7 +23,7 @@ namespace BrameRel.RaceTrack {
 
 		public override bool Equals (object obj)
 		{
-			return obj is TrackSurface && (TrackSurface)this == (TrackSurface)obj;
+			return obj is TrackSurface && this == (TrackSurface)obj;
 		}
 		public override int GetHashCode ()
 		{

@@ -269,7 +269,7 @@ namespace BrameRel.Racing {
 		}
 
 		SkidMark CreateSkidMarkObject(int emitterID) {
-			Material newMaterial = Instantiate(material) as Material;
+			Material newMaterial = Instantiate(material);
 			
 			SkidMark skidMark = new SkidMark(emitterID, newMaterial);
 			skidMarks.Add(skidMark);
