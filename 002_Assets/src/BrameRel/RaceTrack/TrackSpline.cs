@@ -287,13 +287,11 @@ namespace BrameRel.RaceTrack {
 		}
 
 		public int GetPrevNodeIndex(int nodeIndex) {
-			int prevNodeIndex = nodeIndex <= 0 ? Length : nodeIndex - 1;
-			return prevNodeIndex;
+			return nodeIndex <= 0 ? Length : nodeIndex - 1;
 		}
 
 		public int GetNextNodeIndex(int nodeIndex) {
-			int nextNodeIndex = nodeIndex >= Length ? 0 : nodeIndex + 1;
-			return nextNodeIndex;
+			return nodeIndex >= Length ? 0 : nodeIndex + 1;
 		}
 		
 		
@@ -303,9 +301,8 @@ namespace BrameRel.RaceTrack {
 			var p2 = b + inTangent;
 			var p3 = b;
 
-			Vector3 point = Mathf.Pow(1.0f - t, 3) * p0 + 3.0f * Mathf.Pow(1.0f - t, 2) * t
+			return Mathf.Pow(1.0f - t, 3) * p0 + 3.0f * Mathf.Pow(1.0f - t, 2) * t
 				* p1 + 3.0f * (1.0f - t) * Mathf.Pow(t, 2) * p2 + Mathf.Pow(t, 3) * p3;
-			return point;
 		}
 		
 		public int GetNearestNodeIndex(Vector3 point, int startNode) {
@@ -465,11 +462,7 @@ namespace BrameRel.RaceTrack {
 		}
 		
 		public float DecrementAlongMetres(float startT, float distance) {
-			float newT = -1;
-
-			newT = WrapT(startT - (distance * 0.01f));
-
-			return newT;
+			return WrapT(startT - (distance * 0.01f));
 		}
 
 		/// <summary>

@@ -36,15 +36,13 @@ namespace BrameRel.RaceTrack
 
 		public void SnapTrackSpacePosition(Vector3 worldPos, TrackSpline spline)
 		{
-			Vector3 pos = worldPos;
-
 			// find time
 			float time;
-			spline.GetNearestPointOnSpline(pos, out time);
+			spline.GetNearestPointOnSpline(worldPos, out time);
 
 			// calculate offset
 			TrackSpline.Transform closest = spline.Interpolate(time);
-			itemInfo.trackSpacePosition = closest.GetSplineSpacePosition(pos);
+			itemInfo.trackSpacePosition = closest.GetSplineSpacePosition(worldPos);
 
 			isSnapped = true;
 		}

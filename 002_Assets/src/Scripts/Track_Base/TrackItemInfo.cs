@@ -61,8 +61,6 @@ namespace BrameRel.RaceTrack
 
 			TrackItem.ApplyPerEnvironmentOverrides(environmentName);
 
-			Vector3 forward;
-
 			// default rotation matches track at z = 0
 			Vector3 towardsCentre = new Vector3(pos.at.x, 0, pos.at.z).normalized;
 
@@ -72,8 +70,7 @@ namespace BrameRel.RaceTrack
 				towardsCentre = -towardsCentre;
 			}
 
-			forward = towardsCentre;
-			item.transform.forward = forward;
+			item.transform.forward = towardsCentre;
 
 			if (TrackItem.alignWithGround)
 			{

@@ -160,11 +160,9 @@ namespace BrameRel.RaceTrack
 			/// </summary>
 			public void ReverseTrack(float splineMaxT)
 			{
-				ItemBucket[] roundArray = trackItems;
-
 				var newRoundTrackItemsList = new List<ItemBucket>();
 
-				foreach (var bucket in roundArray)
+				foreach (var bucket in trackItems)
 				{
 					if (bucket != null)
 					{

@@ -29,9 +29,7 @@ namespace BrameRel.RaceTrack
 			if (impactSounds == null || impactSounds.Length == 0) return null;
 
 			int index = UnityEngine.Random.Range(0, impactSounds.Length);
-			var clip = impactSounds[index];
-
-			return clip;
+			return impactSounds[index];
 		}
 	}
 }

@@ -388,9 +388,7 @@ public class Heightfield : MonoBehaviour {
 			h = Mathf.Clamp(h, 1, heightMapSize - 2);
 			w = Mathf.Clamp(w, 1, heightMapSize - 2);
 
-			float v = (terrainCutMask[h, w] + terrainCutMask[h + 1, w] + terrainCutMask[h, w + 1] + terrainCutMask[h + 1, w + 1]) / 4;
-
-			return v;
+			return (terrainCutMask[h, w] + terrainCutMask[h + 1, w] + terrainCutMask[h, w + 1] + terrainCutMask[h + 1, w + 1]) / 4;
 		}
 
 		return 0;
@@ -808,7 +806,6 @@ public class Heightfield : MonoBehaviour {
 						h1.z = newH1.z;
 						h1.y = newH1.y;
 					}
-					pos = new Vector3(h1.x, 0, h1.z);
 					if (cull)
 					{
 						culled[i] = true;

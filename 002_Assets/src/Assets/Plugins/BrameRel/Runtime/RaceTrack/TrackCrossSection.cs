@@ -86,9 +86,7 @@ namespace BrameRel.RaceTrack
             float[] anchorPoints = new float[] { 0f, trackTransform.LeftWall, trackTransform.RightWall, trackTransform.LeftKerb, trackTransform.RightKerb};
 
             Vector3 anchorPoint = trackTransform.pos + trackTransform.right * anchorPoints[(int)vert.anchor];
-            Vector3 vertWorldPos = anchorPoint + trackTransform.right * vert.pos.x + trackTransform.up * vert.pos.y;
-
-            return vertWorldPos;
+            return anchorPoint + trackTransform.right * vert.pos.x + trackTransform.up * vert.pos.y;
         }
 
         public static void SetVertPos(Vert vert, Vector3 vertWorldPos, float leftWall, float rightWall)
