@@ -57,8 +57,8 @@ namespace BrameRel.RaceTrack {
 				
 				float tempKerb = leftKerb;
 				float tempKerbRight = rightKerb;
-				float tempTerrainLeft = leftWall;
-				float tempTerrainRight = rightWall;
+				float tempLeftWall = leftWall;
+				float tempRightWall = rightWall;
 
 				inTangent = tempOutTangent;
 				outTangent = tempTangent;
@@ -66,8 +66,8 @@ namespace BrameRel.RaceTrack {
 				rightKerb = tempKerb;
 				leftKerb = tempKerbRight;
 				
-				rightWall = tempTerrainLeft;
-				leftWall = tempTerrainRight;
+				rightWall = tempLeftWall;
+				leftWall = tempRightWall;
 			}
 		}
 

@@ -123,18 +123,18 @@ namespace BrameRel.RaceTrack
 				}
 				while (trackItemsList.Count > desiredSize)
 				{
-					var item = trackItemsList[trackItemsList.Count - 1];
-					if (item != null)
+					var bucket = trackItemsList[trackItemsList.Count - 1];
+					if (bucket != null)
 					{
-						foreach (var i in item.trackItems)
+						foreach (var itemInfo in bucket.trackItems)
 						{
-							if (i.TrackItem != null)
+							if (itemInfo.TrackItem != null)
 							{
-								DestroyImmediate(i.TrackItem.gameObject);
+								DestroyImmediate(itemInfo.TrackItem.gameObject);
 							}
 						}
 					}
-					trackItemsList.Remove(item);
+					trackItemsList.Remove(bucket);
 				}
 
 				trackItems = trackItemsList.ToArray();

@@ -106,15 +106,15 @@ public class Heightfield : MonoBehaviour {
 			heightSum += trackPoint.y + yOffset;
 			heightCount++;
 		}
-		float treeHeight = heightSum / heightCount;
+		float averageTrackHeight = heightSum / heightCount;
 
 		heights = new float[heightMapSize, heightMapSize];
-		ClearHeightMapToHeight(heights, treeHeight / terrainMaxHeight, 9999);
+		ClearHeightMapToHeight(heights, averageTrackHeight / terrainMaxHeight, 9999);
 		BlurHeightMapGaussian(blurPasses);
 
 		if (baseHeightMap != null)
 		{
-			CreateBlendMaskFromHeightMask(treeHeight, terrainSize / 2 - 18.0f);
+			CreateBlendMaskFromHeightMask(averageTrackHeight, terrainSize / 2 - 18.0f);
 			CopyTextureToHeight(baseHeightMap);
 		}
 
@@ -543,7 +543,7 @@ public class Heightfield : MonoBehaviour {
 			}
 		}
 
-		int minTrisAllowed = 1024;
+		int splitsAllowed = 1024;
 
 
 		// now do the welding...
@@ -580,14 +580,14 @@ public class Heightfield : MonoBehaviour {
 						List<int> newTris;
 						List<Vector3> newVerts;
 						List<Vector2> newUvs;
-						int numNewVertices = verts.Count;
+						int nextVertIndex = verts.Count;
 
 						ClassificationUtil.Classification classification;
 						int[] newTrisInd;
 						Vector3[] newTrisVert;
 						Vector2[] newTrisUV;
 						TriangleUtil.SplitTriangleWithPlane(
-							ref numNewVertices,
+							ref nextVertIndex,
 							new Vector3[] { v0, v1, v2 },
 							new int[] { index0, index1, index2 },
 							new Vector2[] { uv0, uv1, uv2 },
@@ -599,7 +599,7 @@ public class Heightfield : MonoBehaviour {
 
 						if (newTrisInd != null && newTrisInd.Length > 0)
 						{
-							minTrisAllowed--;
+							splitsAllowed--;
 
 							newTris = new List<int>();
 							newVerts = new List<Vector3>();
@@ -620,13 +620,13 @@ public class Heightfield : MonoBehaviour {
 					}
 				}
 
-				if (minTrisAllowed <= 0)
+				if (splitsAllowed <= 0)
 				{
 					break;
 				}
 			}
 
-			if (minTrisAllowed <= 0)
+			if (splitsAllowed <= 0)
 			{
 				break;
 			}
@@ -654,7 +654,7 @@ public class Heightfield : MonoBehaviour {
 	private Mesh GenerateTerrainPatchNoCull(Vector3 min, Vector3 max, Vector3 cellCentre, float cellSize, float cullRadius, List<TrackEdgeSkirt.TrackEdge.Vert>[] weldVerts)
 	{
 
-		float cullRadiusOnlyTrack = cullRadius * cullRadius;
+		float cullRadiusSqr = cullRadius * cullRadius;
 
 		float w = max.x - min.x;
 		float h = max.z - min.z;
@@ -683,7 +683,7 @@ public class Heightfield : MonoBehaviour {
 		{
 			Vector3 v = verts[i] + cellCentre;
 			v.y = 0;
-			if (v.sqrMagnitude > cullRadiusOnlyTrack || GetTerrainCutMaskAtWorldPos(v) != 0)
+			if (v.sqrMagnitude > cullRadiusSqr || GetTerrainCutMaskAtWorldPos(v) != 0)
 			{
 				culled[i] = true;
 			}
@@ -768,7 +768,7 @@ public class Heightfield : MonoBehaviour {
 
 	private Mesh GenerateTerrainPatch(Vector3 min, Vector3 max, Vector3 cellCentre, float cellSize, float cullRadius, List<TrackEdgeSkirt.TrackEdge.Vert>[] weldVerts)
 	{
-		float cullRadiusOnlyTrack = cullRadius * cullRadius;
+		float cullRadiusSqr = cullRadius * cullRadius;
 
 		float weldThreshold = cellSize;
 		float edgeWidth = 0.5f;
@@ -820,7 +820,7 @@ public class Heightfield : MonoBehaviour {
 		{
 			Vector3 v = verts[i] + cellCentre;
 			v.y = 0;
-			if (v.sqrMagnitude > cullRadiusOnlyTrack || GetTerrainCutMaskAtWorldPos(v) != 0)
+			if (v.sqrMagnitude > cullRadiusSqr || GetTerrainCutMaskAtWorldPos(v) != 0)
 			{
 				culled[i] = true;
 			}
@@ -854,19 +854,19 @@ public class Heightfield : MonoBehaviour {
 			}
 		}
 
-		List<Vector3> verts2 = verts.ToList();
-		List<Vector2> uvs2 = uvs.ToList();
-		debugNumZeroAreaTris += RemoveZeroAreaTriangles(tris, verts2, uvs2);
-		debugFlippedBackfacingTris += FlipBackFacingTriangles(tris, verts2, uvs2);
+		List<Vector3> vertList = verts.ToList();
+		List<Vector2> uvList = uvs.ToList();
+		debugNumZeroAreaTris += RemoveZeroAreaTriangles(tris, vertList, uvList);
+		debugFlippedBackfacingTris += FlipBackFacingTriangles(tris, vertList, uvList);
 
-		RemoveCulledVerts(culled, tris, verts2, uvs2);
+		RemoveCulledVerts(culled, tris, vertList, uvList);
 
-		GenerateEdgeStrips(edgeWidth, cellCentre, weldVerts, tris, verts2, uvs2);
+		GenerateEdgeStrips(edgeWidth, cellCentre, weldVerts, tris, vertList, uvList);
 
 		Mesh patchMesh = new Mesh();
 		patchMesh.Clear();
-		patchMesh.vertices = verts2.ToArray();
-		patchMesh.uv = uvs2.ToArray();
+		patchMesh.vertices = vertList.ToArray();
+		patchMesh.uv = uvList.ToArray();
 		patchMesh.triangles = tris.ToArray();
 		patchMesh.Optimize();
 		patchMesh.RecalculateNormals();
@@ -894,19 +894,19 @@ public class Heightfield : MonoBehaviour {
 				Vector3 centreh = hAndGround[0];
 				centreh.y = 0;
 				float distTol = 8;
-				float last = distTol;
+				float nearestDist = distTol;
 				for (int j = 0; j < standardVertsOnly; j++)
 				{
 					Vector3 h = verts[j] + cellCentre;
 					h.y = 0;
 					float dist = Vector3.Distance(h, centreh);
-					if (dist < last)
+					if (dist < nearestDist)
 					{
-						last = dist;
+						nearestDist = dist;
 						hAndGround[0] = verts[j] + cellCentre;
 					}
 				}
-				if (last == distTol)
+				if (nearestDist == distTol)
 				{
 					Debug.LogWarning("Nearest vert not found!");
 				}

@@ -169,8 +169,8 @@ namespace BrameRel.RaceTrack
 		
 			bool calculateUV2 = (racingLine != null);
 			
-			float t0Out = -1f;
-			float t1Out = -1f;
+			float warmUpTime = -1f;
+			float lastDeltaSplineStep = -1f;
 			for (float t = startT; ; t = Mathf.Min(t + step, endT))
 			{
 				TrackSpline.Transform trackSplineTransform = trackSpline.Interpolate(t);
@@ -209,16 +209,16 @@ namespace BrameRel.RaceTrack
 				prevCenterVert = vertLoop[vertColumnBeingTexturedIdx];
 				
 				Vector3 nearestLine = Vector3.zero;
-				float deltaU = 0;
+				float deltaV = 0;
 			    
 				if (calculateUV2)
 				{
-					nearestLine = racingLine.GetNearestPointOnSpline(trackSplineTransform.pos, ref t0Out, ref t1Out, 0f, racingLine.MaxT);
+					nearestLine = racingLine.GetNearestPointOnSpline(trackSplineTransform.pos, ref warmUpTime, ref lastDeltaSplineStep, 0f, racingLine.MaxT);
 				
 					float scale = 0.15f;
 					float lateralDistance = Vector3.Dot(trackSplineTransform.right, nearestLine - trackSplineTransform.pos);
-					float deltaU_unclamped = lateralDistance * 0.022f;
-					deltaU = Mathf.Clamp(-deltaU_unclamped, -scale, scale);
+					float deltaV_unclamped = lateralDistance * 0.022f;
+					deltaV = Mathf.Clamp(-deltaV_unclamped, -scale, scale);
 				}
 			
 				for (int vertIdx = firstVert; vertIdx < lastVert; vertIdx++)
@@ -229,13 +229,13 @@ namespace BrameRel.RaceTrack
 					Vector3 relativeVert = vert - parentPos;
 			
 					verts.Add(relativeVert);
-					float bakedU = vertIdx != lastVert - 1 ? vertDef.texV : vertDef.texV1; // HARDCODED TEXTURE MAPPING FOR THE RIGHT EDGE OF ANY TRACK
-					uvs.Add(new Vector2(runningU * texUScale, bakedU));
+					float bakedV = vertIdx != lastVert - 1 ? vertDef.texV : vertDef.texV1; // HARDCODED TEXTURE MAPPING FOR THE RIGHT EDGE OF ANY TRACK
+					uvs.Add(new Vector2(runningU * texUScale, bakedV));
 				
 					if (calculateUV2)
 					{
-						float convertedUV = bakedU < 0.5f ? bakedU + 0.25f : bakedU - 0.25f;
-						uvs2.Add(new Vector2(runningU * 0.5f, convertedUV + deltaU));
+						float convertedUV = bakedV < 0.5f ? bakedV + 0.25f : bakedV - 0.25f;
+						uvs2.Add(new Vector2(runningU * 0.5f, convertedUV + deltaV));
 					}
 				}
 				

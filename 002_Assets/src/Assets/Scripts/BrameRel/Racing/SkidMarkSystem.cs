@@ -292,12 +292,12 @@ namespace BrameRel.Racing {
 
 			Color color = Color.green;
 			
-			foreach (SkidMark st in skidMarks){
-				for(int i = 0; i < st.points.Count-1; i++)
+			foreach (SkidMark skidMark in skidMarks){
+				for(int i = 0; i < skidMark.points.Count-1; i++)
 				{
-					float alpha = Mathf.Clamp(st.masterFade * st.points[i].intensity, 0.0f, 1.0f);
+					float alpha = Mathf.Clamp(skidMark.masterFade * skidMark.points[i].intensity, 0.0f, 1.0f);
 					Gizmos.color = new Color(color.r, color.g, color.b, alpha);
-					Gizmos.DrawLine(st.points[i].pos, st.points[i+1].pos);
+					Gizmos.DrawLine(skidMark.points[i].pos, skidMark.points[i+1].pos);
 				}
 			}
 		}

@@ -276,12 +276,12 @@ namespace BrameRel.RaceTrack
 
         Vector3 ClampPosToTrack(Vector3 pos, float carWidth, int n, List<float> tMap)
         {
-            float distance = 0f;
+            float lastDeltaSplineStep = 0f;
             float startT = tMap[n];
             float nearestT = startT;
             for (int i = 0; i < 2; i++)
             {
-                centreSpline.GetNearestPointOnSpline(pos, ref nearestT, ref distance, startT - 0.5f, startT + 0.5f);
+                centreSpline.GetNearestPointOnSpline(pos, ref nearestT, ref lastDeltaSplineStep, startT - 0.5f, startT + 0.5f);
             }
 
             TrackSpline.Transform marker = centreSpline.Interpolate(nearestT);

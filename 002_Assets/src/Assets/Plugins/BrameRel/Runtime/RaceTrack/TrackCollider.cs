@@ -167,7 +167,7 @@ namespace BrameRel.RaceTrack
         {
             Vector3 nearest = Vector3.zero;
             float dist = Mathf.Infinity;
-            int iN = 0;
+            int nearestIndex = 0;
 
             for (int p = indexMargin; p < (worldVerts.Length - indexMargin - 1); p++)
             {
@@ -180,12 +180,12 @@ namespace BrameRel.RaceTrack
                 {
                     dist = newDist;
                     nearest = pt;
-                    iN = p;
+                    nearestIndex = p;
                 }
             }
             
-            right = (worldVerts[iN] - worldVerts[iN + 1]).normalized; 
-            segmentIndex = iN;
+            right = (worldVerts[nearestIndex] - worldVerts[nearestIndex + 1]).normalized; 
+            segmentIndex = nearestIndex;
             return nearest;
         }
         
