@@ -37,7 +37,7 @@ namespace BrameRel {
 		public static Transform[] FindAllChildren(this Transform transform, string name) {
 			string lower = name.ToLower();
 			Transform[] children = transform.GetComponentsInChildren<Transform>();
-			return children.Where(t => t.name.ToLower().Contains(lower)).Select(t=>t).ToArray();
+			return children.Where(t => t.name.ToLower().Contains(lower)).ToArray();
 		}
 
 		/// <summary>
@@ -49,7 +49,7 @@ namespace BrameRel {
 		public static Transform FindFirstChild(this Transform transform, string name) {
 			string lower = name.ToLower();
 			Transform[] children = transform.GetComponentsInChildren<Transform>();
-			return children.Where(t => t.name.ToLower().Contains(lower)).Select(t=>t).FirstOrDefault();
+			return children.Where(t => t.name.ToLower().Contains(lower)).FirstOrDefault();
 		}
 		
 		/// <summary>

@@ -122,7 +122,7 @@ namespace BrameRel.RaceTrack
 					r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 					r.receiveShadows = true;
 
-					f.sharedMesh = GenerateMeshLofted(edges[j][i].verts, edge.transform.position, environment, dir[j]);
+					f.sharedMesh = GenerateMeshLofted(edges[j][i].verts, edge.position, environment, dir[j]);
 				}
 			}
 

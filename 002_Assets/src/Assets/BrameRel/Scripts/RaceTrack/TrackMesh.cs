@@ -121,7 +121,7 @@ namespace BrameRel.RaceTrack
 						int firstVert = matGroup.firstVert;
 						int lastVert = matGroup.lastVert;
 						extrusion.CorrectVertIndicesForMirror(ref firstVert, ref lastVert);
-						meshFilter.sharedMesh = GenerateMeshLofted(t, Mathf.Min(t + segmentSize, spline.MaxT), polyStep, spline, extrusion, firstVert, lastVert, crossSecMatGroupTransform.transform.position, ref runningUMem[runningUMemIndex], matGroup.material.texUScale, outerEdge, innerEdge, matGroup.material.showRacingLine ? racingLine : null);
+						meshFilter.sharedMesh = GenerateMeshLofted(t, Mathf.Min(t + segmentSize, spline.MaxT), polyStep, spline, extrusion, firstVert, lastVert, crossSecMatGroupTransform.position, ref runningUMem[runningUMemIndex], matGroup.material.texUScale, outerEdge, innerEdge, matGroup.material.showRacingLine ? racingLine : null);
 						runningUMemIndex++;
 					}
 				}
